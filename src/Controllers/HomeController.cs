@@ -1,0 +1,315 @@
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Point.BLL;
+using Point.Model;
+using Point.MVC6.Variable;
+using Point.DataContext;
+
+namespace Point.MVC6.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        //데이타보호 
+        private readonly IDataProtector _IDataProtection;
+
+        //업로드
+        [Obsolete]
+        public readonly IHostingEnvironment _hostingEnvironment;
+
+        //암호화키
+        static private string _GEnc;
+
+        //DB연결
+        private readonly PointBLL _custList;
+
+        //전역변수 가맹점,포인트관련
+        static private int _GConr;
+        static private string _GConrName;
+        static private double _GAmt;
+        static private double _GcAmt;
+        static private double _GPoint;
+        static private double _GcPoint;
+        static private string _AutoSend;
+        static private string _SendName;
+        static private string _GKakaoKey;
+        static private string _GTemplate;
+        static private string _GKakaoPhone;
+
+        //엑셀관련
+        public string _fileName;
+        public string _filePath;
+        public string _fileName2;
+        public string _filePath2;
+
+        /// <summary>
+        /// Static fields hold per-instance configuration: every HomeController construction
+        /// overwrites them, so all requests share the last values read from VarString.
+        /// </summary>
+        [Obsolete]
+        public HomeController(VarString opt, IDataProtectionProvider provider
+        , IHostingEnvironment hostingEnvironment, PointBLL custList)
+        {
+            _GEnc = opt.GENC;
+            // A null GENC falls back to the literal purpose string, and the protector created
+            // below depends on that purpose, so changing it changes which protector is built.
+            if (_GEnc == null) _GEnc = "ENC_KEY_PLACEHOLDER";
+            _GConr = opt.GConr;
+            _GConrName = opt.GConrName;
+            _GAmt = opt.GAmt;
+            _GcAmt = opt.GcAmt;
+            _GPoint = opt.GPoint;
+            _GcPoint = opt.GcPoint;
+            _AutoSend = opt.AutoSend;
+            _SendName = opt.SendName;
+            _GKakaoKey = opt.GKakaoKey;
+            _GTemplate = opt.GTemplate;
+            _GKakaoPhone = opt.GKakaoPhone;
+            // Must run after the _GEnc fallback above; CreateProtector receives _GEnc as its
+            // purpose string.
+            _IDataProtection = provider.CreateProtector(_GEnc);
+
+            //파일
+            _hostingEnvironment = hostingEnvironment;
+            _custList = custList;
+
+            //엑셀 
+            _fileName = "회원리스트.xlsx";
+            // Paths are built from WebRootPath, so the Excel files sit under the web root, for
+            // example "{WebRootPath}/회원리스트.xlsx".
+            _filePath = string.Format("{0}/{1}", _hostingEnvironment.WebRootPath, _fileName);
+            _fileName2 = "매출리스트.xlsx";
+            _filePath2 = string.Format("{0}/{1}", _hostingEnvironment.WebRootPath, _fileName2);
+        }
+        
+        public IActionResult Index1()
+        {
+            return View();
+        }
+        /// <summary>
+        /// xGubun selects the mode. "1" searches members, "2" searches and opens one member's sales
+        /// and notes, "3" clears the search and carries CustName, "4" shows only that member's
+        /// sales, and any other value gives an empty model.
+        /// </summary>
+        public IActionResult Index(string xGubun, string FindStr, string Gubun, int CustID, string CustName)
+        {
+            // The session key decides whether staff are logged in. Without it, mobile user agents
+            // go to Login1 and everyone else goes to Login.
+            if (!HttpContext.Session.GetInt32("USE_LOGIN_KEY").HasValue)
+            {
+                bool browser = IsMobile(HttpContext.Request.Headers["user-agent"].ToString());
+
+                if (browser)
+                {
+                    return RedirectToAction("Login1", "Account");
+                }
+                else
+                {
+                    return RedirectToAction("Login", "Account");
+                }
+            }
+            else
+            {
+
+                ViewData["ConrName"] = " - " + _GConrName;
+                ViewBag.sPoint = _GPoint;
+                ViewBag.sPointAmt = _GAmt;
+                ViewBag.cPoint = _GcPoint;
+                ViewBag.cPointAmt = _GcAmt;
+
+                if (xGubun == "1")
+                {
+                    // ViewBag gets the label before it is mapped, so the view sees the text rather
+                    // than the code.
+                    ViewBag.FindStr = FindStr;
+                    ViewBag.Gubun = Gubun;
+                    ViewBag.CustID = 0;
+
+                    // A missing search type defaults to the name search. The switch maps the label
+                    // text to the code CustList expects ("0" name, "1" phone, "2" address); any
+                    // other label passes through unchanged.
+                    if (Gubun == null) Gubun = "회원명";
+
+                    switch (Gubun)
+                    {
+                        case "회원명":
+                            Gubun = "0";
+                            break;
+                        case "전화번호":
+                            Gubun = "1";
+                            break;
+                        case "주소":
+                            Gubun = "2";
+                            break;
+                    }
+
+                    var db = new ViewModel
+                    {
+                        SaleTran = null,
+                        CustMemo = null,
+                        TempCust = CustList(FindStr, Gubun)
+                    };
+                    return View(db);
+                }
+                else if (xGubun == "2")
+                {
+                    ViewBag.FindStr = FindStr;
+                    ViewBag.Gubun = Gubun;
+
+                    if (Gubun == null) Gubun = "회원명";
+
+                    switch (Gubun)
+                    {
+                        case "회원명":
+                            Gubun = "0";
+                            break;
+                        case "전화번호":
+                            Gubun = "1";
+                            break;
+                        case "주소":
+                            Gubun = "2";
+                            break;
+                    }
+
+                    // CustView runs before the queries. The sales and memos are filtered by the
+                    // same CustID, newest first; ties on date are broken by time for sales and by
+                    // memo number for notes.
+                    CustView(CustID);
+
+                    using var mm = new MainDbContext();
+
+                    // The queries are materialised with ToList inside the using scope, so nothing
+                    // reads from the context after it is disposed.
+                    var sales = mm.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID)).OrderByDescending(s => s.Tran_Date).ThenByDescending(s => s.Tran_Time);
+                    var memos= mm.Cust_Memo.Where(m=>m.Memo_Cust.Equals(CustID)).OrderByDescending(m => m.Memo_Date).ThenByDescending(m=>m.Memo_No);
+
+                    var db = new ViewModel
+                    {
+                        SaleTran = sales.ToList(),
+                        TempCust = CustList(FindStr, Gubun),
+                        CustMemo = memos.ToList()
+                    };
+                    return View(db);
+                }
+                else if (xGubun == "3")
+                {
+                    if (Gubun == null) Gubun = "회원명";
+
+                    switch (Gubun)
+                    {
+                        case "회원명":
+                            Gubun = "0";
+                            break;
+                        case "전화번호":
+                            Gubun = "1";
+                            break;
+                        case "주소":
+                            Gubun = "2";
+                            break;
+                    }
+                    ViewBag.FindStr = FindStr;
+                    // Unlike modes 1 and 2, this assignment runs after the mapping, so the view
+                    // receives the code ("0"/"1"/"2") instead of the label.
+                    ViewBag.Gubun = Gubun;
+                    ViewBag.CustID = 0;
+                    if (CustName!=null) ViewBag.CustName = CustName;
+
+                    var db = new ViewModel
+                    {
+                        SaleTran = null,
+                        TempCust = null,
+                        CustMemo = null,
+                    };
+
+                    return View(db);
+                }
+                else if (xGubun == "4")
+                {
+                    ViewBag.FindStr = FindStr;
+                    ViewBag.Gubun = Gubun;
+
+                    CustView(CustID);
+
+                    using (var mm = new MainDbContext())
+                    {
+
+                        var sales = mm.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID)).OrderByDescending(s => s.Tran_Date).ThenByDescending(s => s.Tran_Time);
+
+                        var db = new ViewModel
+                        {
+                            SaleTran = sales.ToList(),
+                            TempCust = null,
+                            CustMemo = null,
+                        };
+                        return View(db);
+                    };
+                }
+                else
+                {
+                    var db = new ViewModel
+                    {
+                        SaleTran = null,
+                        TempCust = null,
+                        CustMemo = null,
+                    };
+                    return View(db);
+                }
+            }
+        }
+
+        // 회원 regsave
+        [HttpPost]
+        public IActionResult Index(string sGubun, ViewModel MCustomer)
+        {
+            if (!HttpContext.Session.GetInt32("USE_LOGIN_KEY").HasValue)
+            {
+                // Unlike the GET action, this always sends staff to the desktop Login page,
+                // whatever the browser.
+                return RedirectToAction("Login", "Account");
+            }
+            else
+            {
+                if (sGubun == "1")
+                {
+                    // A save only proceeds when the name is present and the ID is unset (zero or
+                    // negative).
+                    if (MCustomer.CustSave.Cust_Name != null)
+                    {
+                        if (MCustomer.CustSave.Cust_ID <= 0)
+                        {
+                            using(var db =new MainDbContext())
+                            {
+                                // The next ID is the current maximum plus one, or 1 when the table
+                                // is empty. For example, a maximum of 41 gives 42.
+                                var Max = db.Customer.Where(a => a.Cust_ID == db.Customer.Max(b => b.Cust_ID));
+
+                                int nn = 0;
+                                if (Max.Count() > 0)
+                                {
+                                    nn = Max.First().Cust_ID;
+                                    nn = nn + 1;
+                                }
+                                else
+                                {
+                                    nn = 1;
+                                }
+
+                                // The new ID is assigned only to the posted model, and the action
+                                // then redirects, so the value is not carried to the next request.
+                                MCustomer.CustSave.Cust_ID = nn;
+                                return RedirectToAction("Index", "Home");
+                            };
+                        }
+                    }
+                }
+
+                // Requests that are not a save (sGubun other than "1", a missing name, or an
+                // existing ID) render the view with no model.
+                return View();
+            }
+        }
+    }
+}

@@ -100,6 +100,7 @@ namespace Point.MVC6
                 opt.SendName = Configuration["ConnectionStrings:mduConnection"];
                 opt.GTemplate = Configuration["ConnectionStrings:mduConnection"];
                 opt.GKakaoPhone = Configuration["ConnectionStrings:mduConnection"];
+                opt.KakaoApi = Configuration["KakaoApi"];
             });
             // Exposes the bound options value directly, so consumers can inject VarString without
             // IOptions. Every request shares the same instance.

@@ -68,11 +68,11 @@ namespace Point.MVC6.Controllers
         {
             KoreanLunisolarCalendar kc = new KoreanLunisolarCalendar();
 
-            // Only years with 13 months have a leap month. When sMonth is the leap month, the
+            // Only years with 13 months have a leap month. From the leap month's index on, every
             // month index moves up by one.
             if (kc.GetMonthsInYear(sYear) > 12)
             {
-                bool isLeapMonth = kc.IsLeapMonth(sYear, sMonth);
+                bool isLeapMonth = sMonth >= kc.GetLeapMonth(sYear);
                 if (isLeapMonth == true)
                 {
                     sMonth = sMonth + 1;

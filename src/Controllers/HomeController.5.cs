@@ -36,7 +36,7 @@ namespace Point.MVC6.Controllers
             if (CustHTel != null)
             {
                    int getLength = CustHTel.Length;
-                   xxTel = CustHTel.Substring(getLength - 5, 4);
+                   xxTel = CustHTel.Substring(getLength - 4, 4);
             }
             
             string xNewBir = "";
@@ -484,7 +484,7 @@ namespace Point.MVC6.Controllers
         //카카오 메세지 보내기
         public string Send_Kakao(string slist)
         {
-            string fUrl = "https://biz.service.iwinv.kr/api/send/";
+            string fUrl = _KakaoApi + "send/";
 
             HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(fUrl);
 

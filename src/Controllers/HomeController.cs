@@ -38,6 +38,7 @@ namespace Point.MVC6.Controllers
         static private string _GKakaoKey;
         static private string _GTemplate;
         static private string _GKakaoPhone;
+        static private string _KakaoApi;
 
         //엑셀관련
         public string _fileName;
@@ -68,6 +69,7 @@ namespace Point.MVC6.Controllers
             _GKakaoKey = opt.GKakaoKey;
             _GTemplate = opt.GTemplate;
             _GKakaoPhone = opt.GKakaoPhone;
+            _KakaoApi = opt.KakaoApi;
             // Must run after the _GEnc fallback above; CreateProtector receives _GEnc as its
             // purpose string.
             _IDataProtection = provider.CreateProtector(_GEnc);
@@ -85,6 +87,37 @@ namespace Point.MVC6.Controllers
             _filePath2 = string.Format("{0}/{1}", _hostingEnvironment.WebRootPath, _fileName2);
         }
         
+        /// <summary>
+        /// The logged-in store's members whose decrypted name ("0"), phone ("1") or address ("2")
+        /// contains FindStr, newest first; a missing FindStr lists them all.
+        /// </summary>
+        private System.Collections.Generic.List<Temp_Customer> CustList(string FindStr, string Gubun)
+        {
+            using var db = new MainDbContext();
+            return db.Customer.Where(m => m.Cust_Conr == _GConr).OrderByDescending(m => m.Cust_ID).AsEnumerable()
+                .Select(m => new Temp_Customer
+                {
+                    Cust_ID = m.Cust_ID,
+                    Cust_Name = m.Cust_Name == "" ? "" : _IDataProtection.Unprotect(m.Cust_Name),
+                    Cust_Sex = m.Cust_Sex,
+                    Cust_Bir = m.Cust_Bir == "" ? "" : _IDataProtection.Unprotect(m.Cust_Bir),
+                    Cust_HTel = m.Cust_HTel == "" ? "" : _IDataProtection.Unprotect(m.Cust_HTel),
+                    Cust_Addr = m.Cust_Addr,
+                    Cust_Addr1 = m.Cust_Addr1 == "" ? "" : _IDataProtection.Unprotect(m.Cust_Addr1),
+                    Cust_InDate = m.Cust_InDate,
+                    Cust_VisDate = m.Cust_VisDate,
+                    Cust_Cnt = m.Cust_Cnt,
+                    Cust_Amt = m.Cust_Amt,
+                    Cust_cAmt = m.Cust_cAmt,
+                    Cust_Point = m.Cust_Point,
+                    Cust_Misu = m.Cust_Misu,
+                    Cust_Call = m.Cust_Call,
+                    Cust_ConrCode = m.Cust_Conr
+                })
+                .Where(c => (Gubun == "1" ? c.Cust_HTel : Gubun == "2" ? c.Cust_Addr + " " + c.Cust_Addr1 : c.Cust_Name).Contains(FindStr ?? ""))
+                .ToList();
+        }
+
         public IActionResult Index1()
         {
             return View();

@@ -43,7 +43,8 @@ namespace Point.MVC6.Controllers
             _GPhone7, //통신사 전화번호7
             _GPhone8, //통신사 전화번호8
             _GPhone9, //통신사 전화번호9
-            _GPhone10; //통신사 전화번호10
+            _GPhone10, //통신사 전화번호10
+            _KakaoApi; //비즈메시지 API 주소
 
 
         [Obsolete]
@@ -63,6 +64,7 @@ namespace Point.MVC6.Controllers
             _GPhone8 = opt.GPhone8;
             _GPhone9 = opt.GPhone9;
             _GPhone10 = opt.GPhone10;
+            _KakaoApi = opt.KakaoApi;
 
 
             this._hostingEnvironment = hostingEnvironment;
@@ -110,7 +112,7 @@ namespace Point.MVC6.Controllers
             }
 
 
-            string url = "https://biz.service.iwinv.kr/api/history/";
+            string url = _KakaoApi + "history/";
 
 
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
@@ -226,7 +228,7 @@ namespace Point.MVC6.Controllers
 
         public string TempleName(string TCode)
         {
-            string url = "https://biz.service.iwinv.kr/api/template/";
+            string url = _KakaoApi + "template/";
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
@@ -273,7 +275,7 @@ namespace Point.MVC6.Controllers
 
         private List<TempModel> V_kakao()
         {
-            string url = "https://biz.service.iwinv.kr/api/template/";
+            string url = _KakaoApi + "template/";
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
@@ -578,7 +580,7 @@ namespace Point.MVC6.Controllers
             string resendCallback, string slist
         )
         {
-            string url = "https://biz.service.iwinv.kr/api/send/";
+            string url = _KakaoApi + "send/";
 
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
 
@@ -659,7 +661,7 @@ namespace Point.MVC6.Controllers
         [HttpPost]
         public JsonResult Del_Send(string seqNo)
         {
-            string url = "https://biz.service.iwinv.kr/api/cancel/";
+            string url = _KakaoApi + "cancel/";
 
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
 

@@ -306,7 +306,7 @@ namespace Point.MVC6.Controllers
                 using (var dbMoney = new PointDbContext())
                 {
                     //금액 
-                    CostNetSMS objCost = (from s in dbMoney.CostNetSMS
+                    RenvoLorSMS objCost = (from s in dbMoney.RenvoLorSMS
                                           where s.CS_ID == _user_id
                                           select s).FirstOrDefault();
                     if (objCost != null)
@@ -376,7 +376,7 @@ namespace Point.MVC6.Controllers
                 using (var dbMoney = new PointDbContext())
                 {
                     //금액 
-                    var objCost = dbMoney.CostNetSMS.FirstOrDefault(s => s.CS_ID == _user_id);
+                    var objCost = dbMoney.RenvoLorSMS.FirstOrDefault(s => s.CS_ID == _user_id);
                     if (objCost != null)
                     {
                         i = i * _unit2;
@@ -419,7 +419,7 @@ namespace Point.MVC6.Controllers
                     context.SaveChanges();
 
                     //금액 
-                    CostNetSMS objCost = (from s in context.CostNetSMS
+                    RenvoLorSMS objCost = (from s in context.RenvoLorSMS
                                           where s.CS_ID == _user_id
                                           select s).FirstOrDefault();
                     if (objCost != null)
@@ -468,7 +468,7 @@ namespace Point.MVC6.Controllers
                     context.SaveChanges();
 
                     //금액 
-                    CostNetSMS objCost = (from s in context.CostNetSMS
+                    RenvoLorSMS objCost = (from s in context.RenvoLorSMS
                                           where s.CS_ID == _user_id
                                           select s).FirstOrDefault();
                     if (objCost != null)
@@ -645,7 +645,7 @@ namespace Point.MVC6.Controllers
                         context.RemoveRange(arrdELETE);
 
                         //금액 
-                        CostNetSMS objCost = (from s in context.CostNetSMS
+                        RenvoLorSMS objCost = (from s in context.RenvoLorSMS
                                               where s.CS_ID == _user_id
                                               select s).FirstOrDefault();
                         if (objCost != null)
@@ -692,7 +692,7 @@ namespace Point.MVC6.Controllers
                         context.RemoveRange(arrdELETE);
 
                         //금액 
-                        CostNetSMS objCost = (from s in context.CostNetSMS
+                        RenvoLorSMS objCost = (from s in context.RenvoLorSMS
                                               where s.CS_ID == _user_id
                                               select s).FirstOrDefault();
                         if (objCost != null)

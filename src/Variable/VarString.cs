@@ -35,5 +35,6 @@ namespace Point.MVC6.Variable
         public string SendName { get; set; }
         public string GTemplate { get; set; }
         public string GKakaoPhone { get; set; }
+        public string KakaoApi { get; set; }
     }
 }

@@ -43,7 +43,7 @@ namespace Jump.MVC6.Controllers
 
             if (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0")
             {
-                ViewBag.Sawonlevel = 0;
+                ViewBag.SawonLevel = 0;
                 ViewBag.SawonConr = HttpContext.Session.GetInt32("USE_LOGIN_CONR");
 
                 int? tconr = HttpContext.Session.GetInt32("USE_LOGIN_CONR");

@@ -81,7 +81,9 @@ namespace Point.MVC6.Tests
             await Sale(client, id, "2026-12-01", 10000, 5000, 2000, 150, 50, "첫매출");
             Assert.Equal(new object[] { 10000.0, 5000.0, 2000.0, 100.0, 1, "2026-12-01" },
                 new[] { "Cust_Amt", "Cust_cAmt", "Cust_Misu", "Cust_Point", "Cust_Cnt", "Cust_VisDate" }.Select(c => Field(id, c)));
-            Assert.Contains("첫매출", await client.Page($"/Home/Index?xGubun=4&CustID={id}"));
+            var opened = await client.Page($"/Home/Index?xGubun=4&CustID={id}");
+            Assert.Contains("첫매출", opened);
+            Assert.Contains("방문 1회 · 구매 15,000원", opened);
 
             var tran = Db.Scalar("SELECT Tran_No FROM PointShop.Sale_Tran WHERE Tran_Cust = @p0", id);
             await client.Json("/Home/Del_Sale", ("TranNo", tran.ToString()));

@@ -105,8 +105,7 @@ namespace Point.MVC6.Tests
 
     public static class Db
     {
-        private static readonly string Server = Environment.GetEnvironmentVariable("POINT_DB_SERVER")
-            ?? "Server=127.0.0.1;Port=3306;User ID=point;Password=point;";
+        private static readonly string Server = Point.DataContext.DbManager.Server;
 
         private static MySqlCommand Command(MySqlConnection db, string sql, object[] values)
         {

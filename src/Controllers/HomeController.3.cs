@@ -50,6 +50,8 @@ namespace Point.MVC6.Controllers
             }
             else
             {
+            if (_GConr != 1)
+                CustConr = _GConr;
             ViewData["ConrName"] = " - " + _GConrName;
             ViewBag.CustName = CustName;
             ViewBag.CustTel = CustTel;

@@ -500,7 +500,7 @@ namespace Point.MVC6.Controllers
 
             dynamic itemList = JsonConvert.DeserializeObject(T_JsonStr);
 
-            string timeT = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            string timeT = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
 
             JObject item = new JObject();
@@ -572,7 +572,7 @@ namespace Point.MVC6.Controllers
             using (var db = new MainDbContext())
             {
 
-                if (MemoNo == 0)
+                if (MemoNo == 0 && db.Customer.Any(c => c.Cust_ID == MemoID && c.Cust_Conr == _GConr))
                 {
                     Cust_Memo Cust_Memo = new Cust_Memo
                     {

@@ -16,6 +16,8 @@ namespace Point.MVC6.Controllers {
                 var data = new { code = 0, msg = "로그아웃" };
                 return Json(data);
             } else {
+                if (_GConr != 1)
+                    CustConr = _GConr;
                 var dataContext = new MainDbContext();
                 try {
                     var CustomerList = new List<Temp_Customer>();
@@ -96,6 +98,7 @@ namespace Point.MVC6.Controllers {
                             seq++;
                         }
 
+                        _filePath += "." + HttpContext.Session.Id;
                         using(FileStream fs = new FileStream(_filePath, FileMode.Create, FileAccess.ReadWrite)) {
                             package.SaveAs(fs);
                         }
@@ -110,6 +113,9 @@ namespace Point.MVC6.Controllers {
 
         [HttpGet]
         public ActionResult Download() {
+            if (!HttpContext.Session.GetInt32("USE_LOGIN_KEY").HasValue)
+                return RedirectToAction("Login", "Account");
+            _filePath += "." + HttpContext.Session.Id;
             byte[] fileBytes = System.IO.File.ReadAllBytes(_filePath);
             System.IO.File.Delete(_filePath);
 

@@ -38,6 +38,8 @@ namespace Point.MVC6.Controllers
             }
             else
             {
+                if (_GConr != 1)
+                    SaleConr = _GConr;
                 using (var DB = new MainDbContext())
                 {
                     // 초기화
@@ -182,6 +184,7 @@ namespace Point.MVC6.Controllers
                             cell_no++;
                         }
 
+                        _filePath2 += "." + HttpContext.Session.Id;
                         using (var stream = new System.IO.FileStream(_filePath2, FileMode.Create, FileAccess.ReadWrite))
                         {
                             pack.SaveAs(stream);
@@ -197,6 +200,9 @@ namespace Point.MVC6.Controllers
         [HttpGet]
         public ActionResult Download2()
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
+                return RedirectToAction("Login", "Account");
+            _filePath2 += "." + HttpContext.Session.Id;
             byte[] fileBytes = System.IO.File.ReadAllBytes(_filePath2);
             System.IO.File.Delete(_filePath2);
             return File(fileBytes, "application/vnd.ms-excel", _fileName2);

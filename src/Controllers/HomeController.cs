@@ -80,8 +80,8 @@ namespace Point.MVC6.Controllers
 
             //엑셀 
             _fileName = "회원리스트.xlsx";
-            // Paths are built from WebRootPath, so the Excel files sit under the web root, for
-            // example "{WebRootPath}/회원리스트.xlsx".
+            // Paths are built from WebRootPath, and each export and download adds its session's ID,
+            // so the Excel files sit under the web root, for example "{WebRootPath}/회원리스트.xlsx.{session ID}".
             _filePath = string.Format("{0}/{1}", _hostingEnvironment.WebRootPath, _fileName);
             _fileName2 = "매출리스트.xlsx";
             _filePath2 = string.Format("{0}/{1}", _hostingEnvironment.WebRootPath, _fileName2);
@@ -330,9 +330,11 @@ namespace Point.MVC6.Controllers
                                     nn = 1;
                                 }
 
-                                // The new ID is assigned only to the posted model, and the action
-                                // then redirects, so the value is not carried to the next request.
+                                // The new ID is assigned to the posted model, and Save_Cust, which
+                                // works out the same next ID, stores the member before the redirect.
                                 MCustomer.CustSave.Cust_ID = nn;
+                                var c = MCustomer.CustSave;
+                                Save_Cust(0, c.Cust_Name, c.Cust_Bir, c.Cust_Sorl, c.Cust_HTel, c.Cust_Addr, c.Cust_Memo, c.Cust_Sex, c.Cust_Email, c.Cust_Call, c.Cust_Addr1);
                                 return RedirectToAction("Index", "Home");
                             };
                         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.DataProtection;
@@ -64,6 +65,14 @@ namespace Point.MVC6.Tests
         }
 
         [Fact]
+        public async Task Index_post_in_save_mode_saves_the_new_member()
+        {
+            var client = await _app.Login();
+            await client.Form("/Home/Index", ("sGubun", "1"), ("CustSave.Cust_Name", "폼회원"), ("CustSave.Cust_HTel", "010-2020-3030"), ("CustSave.Cust_Sorl", "0"));
+            Assert.Contains("폼회원", await client.Page("/Home/Index?xGubun=1&Gubun=전화번호&FindStr=2020-3030"));
+        }
+
+        [Fact]
         public async Task Lunar_birthday_gives_the_solar_date()
         {
             var client = await _app.Login();
@@ -119,6 +128,9 @@ namespace Point.MVC6.Tests
             Assert.Equal("고친 메모", Db.Scalar("SELECT Memo_Text FROM PointShop.Cust_Memo WHERE Memo_No = @p0", memo));
             await client.Json("/Home/Del_Memo", ("MemoNo", memo));
             Assert.Equal(0L, Db.Scalar("SELECT COUNT(*) FROM PointShop.Cust_Memo WHERE Memo_Cust = @p0", id));
+
+            await (await _app.Login("kim", "kim")).Form("/Home/Save_Memo", ("MemoID", id.ToString()), ("MemoNo", "0"), ("MemoDate", "2026-12-05"), ("MemoText", "남의 메모"));
+            Assert.Equal(0L, Db.Scalar("SELECT COUNT(*) FROM PointShop.Cust_Memo WHERE Memo_Cust = @p0", id));
         }
 
         [Fact]
@@ -140,6 +152,7 @@ namespace Point.MVC6.Tests
             Assert.Contains("정렬나", byCall);
             Assert.DoesNotContain("정렬나", await client.Page(Query("&CustAddr=해운대")));
             Assert.DoesNotContain("정렬가", await client.Page(Query("&CustConr=2")));
+            Assert.DoesNotContain("정렬가", await (await _app.Login("kim", "kim")).Page(Query("&CustConr=0")));
         }
 
         [Fact]
@@ -176,11 +189,17 @@ namespace Point.MVC6.Tests
             await Sale(client, id, "2026-12-05", 7000, 3000);
             var members = await client.Json("/Home/ExportExcel", ("CustName", "엑셀회원"), ("CustConr", "0"));
             Assert.Equal("회원리스트.xlsx", (string)members["fn"]);
+            // Another session's export and a download without a login leave this session's file alone.
+            var other = await _app.Login();
+            await other.Json("/Home/ExportExcel", ("CustName", "없는회원"), ("CustConr", "0"));
+            foreach (var download in new[] { "/Home/Download", "/Home/Download2" })
+                Assert.Equal(HttpStatusCode.Redirect, (await _app.Client().GetAsync(download)).StatusCode);
             var rows = await client.Sheet("/Home/Download");
             Assert.Equal(new[] { "가입매장", "회원명" }, rows[0].Take(2));
             Assert.Equal(new[] { "본사", "엑셀회원" }, rows.Single(r => r[1] == "엑셀회원").Take(2));
 
             await client.Json("/Home/ExportExcel2", ("CustName", "엑셀회원"), ("SaleConr", "0"));
+            await other.Json("/Home/ExportExcel2", ("CustName", "없는회원"), ("SaleConr", "0"));
             var sales = await client.Sheet("/Home/Download2");
             Assert.Equal(new[] { "2026-12-05", "엑셀회원" }, sales.Single(r => r[1] == "엑셀회원").Take(2));
         }

@@ -540,7 +540,7 @@ namespace Point.MVC6.Controllers
             }
             catch (Exception e)
             {
-                ViewBag.ErrMsg = e.Data;
+                ViewBag.ErrMsg = e.Message;
 
                 if (System.IO.File.Exists(serverPath))
                 {
@@ -580,6 +580,7 @@ namespace Point.MVC6.Controllers
             string resendCallback, string slist
         )
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null) return Json(new { success = 0, fail = 0, msg = "로그아웃" });
             string url = _KakaoApi + "send/";
 
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
@@ -661,6 +662,7 @@ namespace Point.MVC6.Controllers
         [HttpPost]
         public JsonResult Del_Send(string seqNo)
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null) return Json(new { success = 0, fail = 0, msg = "로그아웃" });
             string url = _KakaoApi + "cancel/";
 
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);

@@ -128,7 +128,7 @@ namespace Point.MVC6.Controllers
                 return View();
             }
             var dateValue = DateTime.Now;
-            if (sDate.Length != 6 && sDate.Length != 7)
+            if (sDate == null || (sDate.Length != 6 && sDate.Length != 7))
             {
                 return View();
             }
@@ -502,7 +502,7 @@ namespace Point.MVC6.Controllers
             var objSmslog = new List<VELLARIA_SMS_LOG>();
 
             var dateValue = DateTime.Now;
-            if (sDate.Length != 6 && sDate.Length != 7)
+            if (sDate == null || (sDate.Length != 6 && sDate.Length != 7))
             {
                 return View();
             }
@@ -603,6 +603,7 @@ namespace Point.MVC6.Controllers
                         no = no + 1;
                     }
 
+                    _filePath += "." + HttpContext.Session.Id;
                     using (var fs = new FileStream(_filePath, FileMode.Create, FileAccess.ReadWrite))
                     {
                         package.SaveAs(fs);
@@ -617,6 +618,9 @@ namespace Point.MVC6.Controllers
         [HttpGet]
         public ActionResult Download()
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
+                return RedirectToAction("Login", "Account");
+            _filePath += "." + HttpContext.Session.Id;
             var fileBytes = System.IO.File.ReadAllBytes(_filePath);
             System.IO.File.Delete(_filePath);
             return File(fileBytes, "application/vnd.ms-excel", _fileName);
@@ -657,9 +661,9 @@ namespace Point.MVC6.Controllers
                         }
 
                         tUseQty = tCount.ToString("#,##0");
-                        HttpContext.Session.SetString("USE_QTY_KEY", tUseQty);
                         if (context.SaveChanges() > 0)
                         {
+                            HttpContext.Session.SetString("USE_QTY_KEY", tUseQty);
                             var data = new { rs = 1, message = "success" };
                             return Json(data);
                         }
@@ -704,9 +708,9 @@ namespace Point.MVC6.Controllers
                         }
 
                         tUseQty = tCount.ToString("#,##0");
-                        HttpContext.Session.SetString("USE_QTY_KEY", tUseQty);
                         if (context.SaveChanges() > 0)
                         {
+                            HttpContext.Session.SetString("USE_QTY_KEY", tUseQty);
                             var data = new { rs = 1, message = "success" };
                             return Json(data);
                         }

@@ -54,6 +54,14 @@ namespace Point.MVC6.Tests
         }
 
         [Fact]
+        public async Task Sending_and_cancelling_answer_logout_without_a_session()
+        {
+            var client = _app.Client();
+            foreach (var action in new[] { "Send_Kakao", "Del_Send" })
+                Assert.Equal("로그아웃", (string)(await client.Json("/Kakao/" + action, ("slist", "[]"), ("seqNo", "1")))["msg"]);
+        }
+
+        [Fact]
         public async Task Del_Send_cancels_a_reserved_message()
         {
             var client = await _app.Login();

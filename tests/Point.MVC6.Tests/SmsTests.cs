@@ -84,6 +84,9 @@ namespace Point.MVC6.Tests
             await Sms(client, "01044440001", "엑셀 확인");
             Relay.Pass(Relay.ConnectionString);
             await client.Json("/SMS/ExportExcel", ("sDate", Month), ("sGubun", "1"));
+            // Another session's export and a download without a login leave this session's file alone.
+            await (await _app.Login()).Json("/SMS/ExportExcel", ("sDate", Month), ("sGubun", "2"));
+            Assert.Equal(System.Net.HttpStatusCode.Redirect, (await _app.Client().GetAsync("/SMS/Download")).StatusCode);
             var rows = await client.Sheet("/SMS/Download");
             Assert.Equal(new[] { "발송일시", "전화번호", "결과", "처리완료일시", "발송내역" }, rows[0]);
             Assert.Equal(new[] { "01044440001", "성공" }, rows.Single(r => r[4] == "엑셀 확인").Skip(1).Take(2));
@@ -93,7 +96,7 @@ namespace Point.MVC6.Tests
         public async Task A_future_or_malformed_month_gives_the_form_again()
         {
             var client = await _app.Login();
-            foreach (var month in new[] { "209901", "2026-1x", "2026" })
+            foreach (var month in new[] { "209901", "2026-1x", "2026", "" })
             {
                 var page = await client.Page($"/SMS/QryList?gubun=1&sDate={month}&sGubun=1&SPage=1&sCount=10");
                 Assert.Contains("조회할 월을", page);

@@ -32,6 +32,22 @@ namespace Point.MVC6.Tests
         }
 
         [Fact]
+        public async Task Below_level_0_a_login_reaches_only_its_own_staff_record_and_no_store()
+        {
+            var kim = await _app.Login("kim", "kim");
+            var kimNo = Db.Scalar("SELECT Sawon_No FROM PointShop.Code_Sawon WHERE Sawon_ID = 'kim'");
+            Assert.Contains("value=\"김사원\"", await kim.Page($"/Sawon/SawonAdd?SawonID={kimNo}&SawonConr=2"));
+            Assert.DoesNotContain("value=\"admin\"", await kim.Page("/Sawon/SawonAdd?SawonID=1&SawonConr=1"));
+            await kim.Form("/Sawon/SawonAdd", ("Sawon_No", "1"), ("Sawon_ID", "admin"), ("Sawon_Name", "탈취"), ("Sawon_Pass", "x"), ("Sawon_Level", "0"), ("Sawon_Conr", "1"));
+            await kim.GetAsync("/Sawon/SawonDel?sawonNo=1");
+            Assert.Equal("관리자/admin", Db.Scalar("SELECT CONCAT(Sawon_Name, '/', Sawon_Pass) FROM PointShop.Code_Sawon WHERE Sawon_No = 1"));
+
+            Assert.Equal("권한이 없습니다.", (string)(await kim.Json("/Sawon/Save_Conr", ("ConrCode", "1"), ("ConrName", "바뀐본사")))["telNo"]);
+            Assert.Equal("권한이 없습니다.", (string)(await kim.Json("/Sawon/Del_Conr", ("ConrCode", "2")))["telNo"]);
+            Assert.Equal("본사/강남점", Db.Scalar("SELECT GROUP_CONCAT(Conr_Name ORDER BY Conr_Code SEPARATOR '/') FROM PointShop.Code_Conr WHERE Conr_Code <= 2"));
+        }
+
+        [Fact]
         public async Task Staff_are_added_changed_and_deleted_through_the_forms()
         {
             var client = await _app.Login();
@@ -65,6 +81,7 @@ namespace Point.MVC6.Tests
                 ("ConrcAmt", "1000"), ("ConrcPoint", "5"), ("ConrTel", "0211112222"), ("K_ID", "new-key"), ("ConrPName", "신규점"), ("ConrSend", "0"));
             Assert.Equal("success", (string)added["telNo"]);
             var code = Db.Scalar("SELECT Conr_Code FROM PointShop.Code_Conr WHERE Conr_Name = '신규점'").ToString();
+            Assert.Equal(code, (string)added["retnVal"]);
             Assert.Contains("신규점", await client.Page("/Sawon/ConrView"));
 
             await client.Json("/Sawon/Save_Conr", ("ConrCode", code), ("ConrName", "신규점2"), ("ConrAmt", "2000"), ("ConrPoint", "20"),
@@ -73,6 +90,7 @@ namespace Point.MVC6.Tests
             var settings = _app.Factory.Services.GetRequiredService<VarString>();
             Assert.Equal("changed-key", settings.LocalKakaoKey);
             Assert.Equal("0255556666", settings.GKakaoPhone);
+            Assert.Equal("매장 저장중 오류가 발생하였습니다.", (string)(await client.Json("/Sawon/Save_Conr", ("ConrCode", "77"), ("ConrName", "없는매장")))["telNo"]);
         }
 
         [Fact]

@@ -174,7 +174,8 @@ namespace Jump.MVC6.Controllers
                 }
 
 
-                Code_Sawon s = db.Code_Sawon.SingleOrDefault(s => s.Sawon_No == SawonID);
+                Code_Sawon s = db.Code_Sawon.SingleOrDefault(s => s.Sawon_No == SawonID
+                    && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || s.Sawon_No == HttpContext.Session.GetInt32("USE_LOGIN_KEY")));
 
                 if (s == null) return View();
                 ViewBag.Sawon_ID = s.Sawon_ID;
@@ -196,7 +197,8 @@ namespace Jump.MVC6.Controllers
             if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
                 return RedirectToAction("Login", "Account");
 
-            if (code_sawon.Sawon_ID != null && code_sawon.Sawon_Name != null && code_sawon.Sawon_Pass != null)
+            if (code_sawon.Sawon_ID != null && code_sawon.Sawon_Name != null && code_sawon.Sawon_Pass != null
+                && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || code_sawon.Sawon_No == HttpContext.Session.GetInt32("USE_LOGIN_KEY")))
             {
 
                 if (code_sawon.Sawon_No > 0)
@@ -224,7 +226,7 @@ namespace Jump.MVC6.Controllers
             if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
                 return RedirectToAction("Login", "Account");
 
-            if (sawonNo > 0)
+            if (sawonNo > 0 && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || sawonNo == HttpContext.Session.GetInt32("USE_LOGIN_KEY")))
             {
                 bool isSaved = _sawonList.Delete_Sawon(sawonNo);
 
@@ -263,13 +265,15 @@ namespace Jump.MVC6.Controllers
                 };
                 return Json(o);
             }
+            if (HttpContext.Session.GetString("USE_LOGIN_LEVEL") != "0")
+                return Json(new { retnVal = 0, telNo = "권한이 없습니다." });
 
             using (MainDbContext db = new MainDbContext())
             {
                 //신규추가 부분
                 if (ConrCode == 0)
                 {
-                    int newcode = 0;
+                    int newcode = 1;
 
                     IOrderedQueryable<Code_Conr> nextTran =
                         from m in db.Code_Conr
@@ -310,7 +314,7 @@ namespace Jump.MVC6.Controllers
 
                     var start = new
                     {
-                        retnVal = ConrCode,
+                        retnVal = newcode,
                         telNo = "success"
                     };
 
@@ -332,6 +336,8 @@ namespace Jump.MVC6.Controllers
                     code_conr.Conr_Send = ConrSend;
 
                 }
+                else
+                    return Json(new { retnVal = 0, telNo = "매장 저장중 오류가 발생하였습니다." });
                 db.Update(code_conr);
 
                 db.SaveChanges();
@@ -361,6 +367,8 @@ namespace Jump.MVC6.Controllers
                 };
                 return Json(o);
             }
+            if (HttpContext.Session.GetString("USE_LOGIN_LEVEL") != "0")
+                return Json(new { retnVal = 0, telNo = "권한이 없습니다." });
 
             if (ConrCode == 0 || ConrCode == 1)
             {

@@ -23,6 +23,7 @@ namespace Point.MVC6.Controllers
     {
         private readonly IDataProtector _IDataProtection;
         private static string _GConrName;
+        private static int _GConr;
         private static string _GEnc;
         private static string _user_id;
 
@@ -43,6 +44,7 @@ namespace Point.MVC6.Controllers
             }
 
             _GConrName = opt.GConrName;
+            _GConr = opt.GConr;
             _user_id = opt.User_Id;
             // The protector purpose must equal the one used when the customer fields were
             // protected, or every Unprotect call below throws.
@@ -57,6 +59,10 @@ namespace Point.MVC6.Controllers
 
         public IActionResult CustList(string CustName, string CustTel, string CustInDate1, string CustInDate2, string CustAddr, string CustOrderby1, string CustOrderby2, string CustCall, int CustConr, string Gubun)
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
+                return RedirectToAction("Login", "Account");
+            if (_GConr != 1)
+                CustConr = _GConr;
             ViewData["ConrName"] = " - " + _GConrName;
 
             // Only a Gubun of "1" builds the report. Anything else, including a first visit, goes
@@ -226,6 +232,10 @@ namespace Point.MVC6.Controllers
 
         public IActionResult SaleList(string CustName, string CustInDate1, string CustInDate2, string CustOrderby1, string CustOrderby2, int SaleConr, string Gubun)
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
+                return RedirectToAction("Login", "Account");
+            if (_GConr != 1)
+                SaleConr = _GConr;
             ViewData["ConrName"] = " - " + _GConrName;
 
             if (Gubun != "1")
@@ -490,7 +500,7 @@ namespace Point.MVC6.Controllers
             using (MainDbContext db = new MainDbContext())
             {
                 var q1 = db.Customer.FirstOrDefault(m => m.Cust_ID == custid);
-                if(q1 != null)
+                if(q1 != null && q1.Cust_Name != "")
                 {
                     cust_name = _IDataProtection.Unprotect(q1.Cust_Name);
                 }
@@ -504,6 +514,8 @@ namespace Point.MVC6.Controllers
         /// </summary>
         public IActionResult SMSList(string gubun, string sDate, string sGubun)
         {
+            if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
+                return RedirectToAction("Login", "Account");
             string customSwitches = "--footer-center \"포인트샵   Page: [page] / [toPage]\" --footer-font-size \"9\" --footer-spacing 1 --footer-font-name \"나눔고딕\"";
 
             if (gubun == null)
@@ -512,7 +524,7 @@ namespace Point.MVC6.Controllers
             }
 
             DateTime test_date = DateTime.Now;
-            if (!(sDate.Length == 6 || sDate.Length == 7)) //테이블 없으면 view로
+            if (sDate == null || !(sDate.Length == 6 || sDate.Length == 7)) //테이블 없으면 view로
             {
                 return View();
             }

@@ -29,6 +29,22 @@ namespace Point.MVC6.Tests
             Assert.Contains("보고서나", sales);
             Assert.Contains("나매출", sales);
             Assert.DoesNotContain("가매출", sales);
+
+            // A member stored with an empty name is listed without one.
+            Db.Exec(@"INSERT INTO PointShop.Customer (Cust_ID, Cust_Name, Cust_Bir, Cust_HTel, Cust_TelNum, Cust_Addr, Cust_Addr1, Cust_Conr) VALUES (9001, '', '', '', '', '', '', 1);
+                INSERT INTO PointShop.Sale_Tran (Tran_Date, Tran_Conr, Tran_Cust, Tran_Sawon, Tran_Memo) VALUES ('2026-10-03', 1, 9001, 1, '무명매출');");
+            Assert.Contains("무명매출", await client.PdfText("/Report/SaleList?Gubun=1&CustInDate1=2026-10-01&CustInDate2=2026-10-31"));
+            Db.Exec("DELETE FROM PointShop.Sale_Tran WHERE Tran_Cust = 9001; DELETE FROM PointShop.Customer WHERE Cust_ID = 9001;");
+
+            Assert.DoesNotContain("보고서가", await (await _app.Login("kim", "kim")).PdfText("/Report/CustList?Gubun=1&CustConr=0&CustName=보고서"));
+        }
+
+        [Fact]
+        public async Task Reports_without_a_login_go_to_the_login()
+        {
+            var client = _app.Client();
+            foreach (var report in new[] { "CustList?Gubun=1", "SaleList?Gubun=1", "SMSList?gubun=1" })
+                Assert.Equal("/Account/Login", (await client.GetAsync("/Report/" + report)).Headers.Location.OriginalString);
         }
 
         [Fact]
@@ -49,6 +65,7 @@ namespace Point.MVC6.Tests
             Assert.Contains("출력확인", log);
             Assert.Contains("01077770001", log);
             Assert.Contains("name=\"sDate\"", await client.Page("/Report/SMSList?gubun=1&sGubun=1&sDate=20x612"));
+            Assert.Contains("name=\"sDate\"", await client.Page("/Report/SMSList?gubun=1&sGubun=1"));
         }
     }
 }

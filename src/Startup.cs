@@ -60,7 +60,10 @@ namespace Point.MVC6
             });
             services.Configure<ForwardedHeadersOptions>(options =>
             {
-                // Forwarded headers are honored only when the request comes from this known proxy.
+                options.ForwardedHeaders = ForwardedHeaders.XForwardedFor |
+                                           ForwardedHeaders.XForwardedProto;
+                // Forwarded headers are honored only when the request comes from this known proxy
+                // or from loopback, which the options trust by default.
                 options.KnownProxies.Add(IPAddress.Parse("10.0.0.100"));
             });
 
@@ -83,17 +86,17 @@ namespace Point.MVC6
                 opt.GPhone8 = Configuration["ConnectionStrings:mduConnection"];
                 opt.GPhone9 = Configuration["ConnectionStrings:mduConnection"];
                 opt.GPhone10 = Configuration["ConnectionStrings:mduConnection"];
-                opt.GConr = Convert.ToInt32(Configuration["ConnectionStrings:mduConnection"]);
+                opt.GConr = Convert.ToInt32(Configuration["GConr"]);
                 opt.GConrName = Configuration["ConnectionStrings:mduConnection"];
-                opt.GAmt = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
-                opt.GcAmt = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
-                opt.GPoint = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
-                opt.GcPoint = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
+                opt.GAmt = Convert.ToDouble(Configuration["GAmt"]);
+                opt.GcAmt = Convert.ToDouble(Configuration["GcAmt"]);
+                opt.GPoint = Convert.ToDouble(Configuration["GPoint"]);
+                opt.GcPoint = Convert.ToDouble(Configuration["GcPoint"]);
                 opt.Re_Phone = Configuration["ConnectionStrings:mduConnection"];
                 opt.User_Id = Configuration["ConnectionStrings:mduConnection"];
                 opt.User_Name = Configuration["ConnectionStrings:mduConnection"];
-                opt.User_Unit1 = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
-                opt.User_Unit2 = Convert.ToDouble(Configuration["ConnectionStrings:mduConnection"]);
+                opt.User_Unit1 = Convert.ToDouble(Configuration["User_Unit1"]);
+                opt.User_Unit2 = Convert.ToDouble(Configuration["User_Unit2"]);
                 opt.GKakaoKey = Configuration["ConnectionStrings:mduConnection"];
                 opt.LocalKakaoKey = Configuration["ConnectionStrings:mduConnection"];
                 opt.AutoSend = Configuration["ConnectionStrings:mduConnection"];
@@ -112,6 +115,7 @@ namespace Point.MVC6
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
         {
+            app.UseForwardedHeaders();
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();
@@ -138,12 +142,7 @@ namespace Point.MVC6
                      name: "default",
                      pattern: "{controller=Home}/{action=Index}/{id?}");
             });
-            
-            app.UseForwardedHeaders(new ForwardedHeadersOptions
-            {
-                ForwardedHeaders = ForwardedHeaders.XForwardedFor |
-                                   ForwardedHeaders.XForwardedProto
-            });
+
             // Rotativa looks for its PDF tool binaries in the Rotativa folder under the web root.
             RotativaConfiguration.Setup(env.WebRootPath, "Rotativa");
         }

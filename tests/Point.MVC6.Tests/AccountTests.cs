@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
+using Microsoft.Extensions.Configuration;
 using System.Threading.Tasks;
 using SmsRelay;
 using Xunit;
@@ -22,6 +24,14 @@ namespace Point.MVC6.Tests
             var home = await client.Page("/Home/Index");
             Assert.Contains("회원관리", home);
             Assert.Contains("포인트샵 - 본사", home);
+        }
+
+        [Fact]
+        public async Task A_configured_connection_string_leaves_the_settings_buildable()
+        {
+            using var factory = _app.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) =>
+                c.AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:mduConnection"] = "Server=127.0.0.1;Database=PointShop" })));
+            Assert.Equal(HttpStatusCode.OK, (await factory.CreateClient().GetAsync("/Account/Login")).StatusCode);
         }
 
         [Fact]

@@ -22,7 +22,10 @@ case "${1:-}" in
   test)
     setup
     mariadb < src/schema.sql
-    dotnet test Point.slnx
+    # The tests' rows are encrypted under the tests' own keys, so the start gets the schema afresh.
+    status=0; dotnet test Point.slnx || status=$?
+    mariadb < src/schema.sql
+    exit $status
     ;;
   start)
     setup

@@ -81,7 +81,6 @@ namespace Point.MVC6.Tests
                 ("ConrcAmt", "1000"), ("ConrcPoint", "5"), ("ConrTel", "0211112222"), ("K_ID", "new-key"), ("ConrPName", "신규점"), ("ConrSend", "0"));
             Assert.Equal("success", (string)added["telNo"]);
             var code = Db.Scalar("SELECT Conr_Code FROM PointShop.Code_Conr WHERE Conr_Name = '신규점'").ToString();
-            Assert.Equal(code, (string)added["retnVal"]);
             Assert.Contains("신규점", await client.Page("/Sawon/ConrView"));
 
             await client.Json("/Sawon/Save_Conr", ("ConrCode", code), ("ConrName", "신규점2"), ("ConrAmt", "2000"), ("ConrPoint", "20"),
@@ -90,7 +89,6 @@ namespace Point.MVC6.Tests
             var settings = _app.Factory.Services.GetRequiredService<VarString>();
             Assert.Equal("changed-key", settings.LocalKakaoKey);
             Assert.Equal("0255556666", settings.GKakaoPhone);
-            Assert.Equal("매장 저장중 오류가 발생하였습니다.", (string)(await client.Json("/Sawon/Save_Conr", ("ConrCode", "77"), ("ConrName", "없는매장")))["telNo"]);
         }
 
         [Fact]

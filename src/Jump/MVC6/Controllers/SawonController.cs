@@ -27,6 +27,10 @@ namespace Jump.MVC6.Controllers
             _varString = opt;
         }
 
+        // Level "0" reaches every staff record, other levels only the login's own, as SawonView lists them.
+        private bool MayReach(int sawonNo) =>
+            HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || sawonNo == HttpContext.Session.GetInt32("USE_LOGIN_KEY");
+
         [Obsolete]
         public IActionResult SawonView(string SawonName, string SawonLevel, int SawonConr, string gubun)
         {
@@ -174,8 +178,7 @@ namespace Jump.MVC6.Controllers
                 }
 
 
-                Code_Sawon s = db.Code_Sawon.SingleOrDefault(s => s.Sawon_No == SawonID
-                    && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || s.Sawon_No == HttpContext.Session.GetInt32("USE_LOGIN_KEY")));
+                Code_Sawon s = MayReach(SawonID) ? db.Code_Sawon.SingleOrDefault(s => s.Sawon_No == SawonID) : null;
 
                 if (s == null) return View();
                 ViewBag.Sawon_ID = s.Sawon_ID;
@@ -197,8 +200,7 @@ namespace Jump.MVC6.Controllers
             if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
                 return RedirectToAction("Login", "Account");
 
-            if (code_sawon.Sawon_ID != null && code_sawon.Sawon_Name != null && code_sawon.Sawon_Pass != null
-                && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || code_sawon.Sawon_No == HttpContext.Session.GetInt32("USE_LOGIN_KEY")))
+            if (code_sawon.Sawon_ID != null && code_sawon.Sawon_Name != null && code_sawon.Sawon_Pass != null && MayReach(code_sawon.Sawon_No))
             {
 
                 if (code_sawon.Sawon_No > 0)
@@ -226,7 +228,7 @@ namespace Jump.MVC6.Controllers
             if (HttpContext.Session.GetInt32("USE_LOGIN_KEY") == null)
                 return RedirectToAction("Login", "Account");
 
-            if (sawonNo > 0 && (HttpContext.Session.GetString("USE_LOGIN_LEVEL") == "0" || sawonNo == HttpContext.Session.GetInt32("USE_LOGIN_KEY")))
+            if (sawonNo > 0 && MayReach(sawonNo))
             {
                 bool isSaved = _sawonList.Delete_Sawon(sawonNo);
 

@@ -589,7 +589,7 @@ namespace Point.MVC6.Controllers
                                                                  {
                                                                      MSG_ID = (uint)x[0],
                                                                      DELIVER_DATE = (DateTime)x[9],
-                                                                     RECEMVER = (string)x[6],
+                                                                     RECEIVER = (string)x[6],
                                                                      RESULT_MESSAGE = (string)x[13],
                                                                      SENT_DATE = (DateTime)x[10],
                                                                      CONTENTS = (string)x[8],
@@ -630,7 +630,7 @@ namespace Point.MVC6.Controllers
                                                                 {
                                                                     MSG_ID = (uint)x[0],
                                                                     DELIVER_DATE = (DateTime)x[14],
-                                                                    RECEMVER = (string)x[6],
+                                                                    RECEIVER = (string)x[6],
                                                                     RESULT_MESSAGE = (string)x[18],
                                                                     SENT_DATE = (DateTime)x[15],
                                                                     CONTENTS = (string)x[9]

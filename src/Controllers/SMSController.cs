@@ -169,7 +169,7 @@ namespace Point.MVC6.Controllers
                         {
                             MSG_ID = (uint)x[0],
                             DELIVER_DATE = (DateTime)x[9],
-                            RECEMVER = (string)x[6],
+                            RECEIVER = (string)x[6],
                             RESULT_MESSAGE = (string)x[13],
                             SENT_DATE = (DateTime)x[10],
                             CONTENTS = (string)x[8]
@@ -189,7 +189,7 @@ namespace Point.MVC6.Controllers
                         {
                             MSG_ID = (uint)x[0],
                             DELIVER_DATE = (DateTime)x[14],
-                            RECEMVER = (string)x[6],
+                            RECEIVER = (string)x[6],
                             RESULT_MESSAGE = (string)x[18],
                             SENT_DATE = (DateTime)x[15],
                             CONTENTS = (string)x[9]
@@ -543,7 +543,7 @@ namespace Point.MVC6.Controllers
                         {
                             MSG_ID = (uint)x[0],
                             DELIVER_DATE = (DateTime)x[9],
-                            RECEMVER = (string)x[6],
+                            RECEIVER = (string)x[6],
                             RESULT_MESSAGE = (string)x[13],
                             SENT_DATE = (DateTime)x[10],
                             CONTENTS = (string)x[8]
@@ -562,7 +562,7 @@ namespace Point.MVC6.Controllers
                         {
                             MSG_ID = (uint)x[0],
                             DELIVER_DATE = (DateTime)x[14],
-                            RECEMVER = (string)x[6],
+                            RECEIVER = (string)x[6],
                             RESULT_MESSAGE = (string)x[18],
                             SENT_DATE = (DateTime)x[15],
                             CONTENTS = (string)x[9]
@@ -595,7 +595,7 @@ namespace Point.MVC6.Controllers
                     foreach (var o in objSmslog)
                     {
                         workSheet.Cells["A" + recordIndex.ToString()].Value = Convert.ToString(o.DELIVER_DATE);
-                        workSheet.Cells["B" + recordIndex.ToString()].Value = o.RECEMVER;
+                        workSheet.Cells["B" + recordIndex.ToString()].Value = o.RECEIVER;
                         workSheet.Cells["C" + recordIndex.ToString()].Value = o.RESULT_MESSAGE;
                         workSheet.Cells["D" + recordIndex.ToString()].Value = Convert.ToString(o.SENT_DATE);
                         workSheet.Cells["E" + recordIndex.ToString()].Value = o.CONTENTS;

@@ -84,7 +84,7 @@ namespace SMS_Vellaria.Models
     public class VELLARIA_SMS_LOG
     {
         public uint MSG_ID { get; set; }
-        public string RECEMVER { get; set; }
+        public string RECEIVER { get; set; }
         public string CONTENTS { get; set; }
         public DateTime DELIVER_DATE { get; set; }
         public DateTime SENT_DATE { get; set; }

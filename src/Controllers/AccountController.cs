@@ -60,7 +60,7 @@ namespace Point.MVC6.Controllers
 
                     if (user != null)
                     {
-                        string dbIp = user.CS_DB;
+                        string dbName = user.CS_DB;
                         _varString.GENC = user.CS_Enc;
                         var usedQty = Chk_User(user.CS_ID, user.CS_Unit1, user.CS_Unit2);
 
@@ -86,7 +86,7 @@ namespace Point.MVC6.Controllers
                         _varString.GPhone10 = user.CS_Tel10;
                         _varString.GKakaoKey = user.CS_KakaoKey;
                         _varString.GTemplate = user.CS_Template;
-                        var ss = DbSelect(dbIp);
+                        DbSelect(dbName);
                     }
                     else
                     {
@@ -148,7 +148,7 @@ namespace Point.MVC6.Controllers
 
                     if (user != null)
                     {
-                        string dbIp = user.CS_DB;
+                        string dbName = user.CS_DB;
                         _varString.GENC = user.CS_Enc;
                         var usedQty = Chk_User(user.CS_ID, user.CS_Unit1, user.CS_Unit2);
 
@@ -174,7 +174,7 @@ namespace Point.MVC6.Controllers
                         _varString.GPhone10 = user.CS_Tel10;
                         _varString.GKakaoKey = user.CS_KakaoKey;
                         _varString.GTemplate = user.CS_Template;
-                        var ss = DbSelect(dbIp);
+                        DbSelect(dbName);
                     }
                     else
                     {
@@ -228,16 +228,16 @@ namespace Point.MVC6.Controllers
         private double Chk_User(string s_ID, double sUnit1, double sUnit2)
         {
             //사용금액처리
-            string strDate, sYear;
+            string sLastMonth, sMonth;
             DateTime nowTime;
 
             nowTime = DateTime.Now;
             nowTime = nowTime.AddMonths(-1);
-            strDate = nowTime.ToString("yyyyMM");
+            sLastMonth = nowTime.ToString("yyyyMM");
 
 
             nowTime = DateTime.Now;
-            sYear = nowTime.ToString("yyyyMM");
+            sMonth = nowTime.ToString("yyyyMM");
             double sm = 0;
 
             string safeId = (s_ID ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''");
@@ -245,7 +245,7 @@ namespace Point.MVC6.Controllers
             var context = new PointDbContext();
             using (context)
             {
-                var sms_array_old = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_SMS_LOG_" + strDate + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
+                var sms_array_old = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_SMS_LOG_" + sLastMonth + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
                 {
                     MSG_ID = (uint)x[0],
                     RESULT = (string)x[12],
@@ -256,9 +256,9 @@ namespace Point.MVC6.Controllers
                     {
                         sm += sUnit1;
                     }
-                    var m_arrayTemp = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_SMS_LOG_" + strDate + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
+                    SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_SMS_LOG_" + sLastMonth + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
                 }
-                var mms_array_old = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_MMS_LOG_" + strDate + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
+                var mms_array_old = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_MMS_LOG_" + sLastMonth + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
                 {
                     MSG_ID = (uint)x[0],
                     RESULT = (string)x[17],
@@ -269,12 +269,12 @@ namespace Point.MVC6.Controllers
                     {
                         sm += sUnit2;
                     }
-                    var m_arrayTemp = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_MMS_LOG_" + strDate + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
+                    SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_MMS_LOG_" + sLastMonth + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
                 }
 
 
 
-                var sms_array = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_SMS_LOG_" + sYear + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
+                var sms_array = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_SMS_LOG_" + sMonth + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
                 {
                     MSG_ID = (uint)x[0],
                     RESULT = (string)x[12],
@@ -285,9 +285,9 @@ namespace Point.MVC6.Controllers
                     {
                         sm += sUnit1;
                     }
-                    var m_arrayTemp = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_SMS_LOG_" + sYear + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
+                    SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_SMS_LOG_" + sMonth + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
                 }
-                var mms_array = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_MMS_LOG_" + sYear + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
+                var mms_array = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Select * from VELLARIA_MMS_LOG_" + sMonth + " where SMS_CHK is null and USER_ID = '" + safeId + "'", x => new VELLARIA_SMS_LOG
                 {
                     MSG_ID = (uint)x[0],
                     RESULT = (string)x[17],
@@ -298,7 +298,7 @@ namespace Point.MVC6.Controllers
                     {
                         sm += sUnit2;
                     }
-                    var m_arrayTemp = SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_MMS_LOG_" + sYear + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
+                    SqlQueryExtensions.RawSqlQuery<VELLARIA_SMS_LOG>("Update VELLARIA_MMS_LOG_" + sMonth + " set SMS_Chk = '1' where MSG_ID = " + ps.MSG_ID.ToString(), x => new VELLARIA_SMS_LOG());
                 }
 
 

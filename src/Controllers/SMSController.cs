@@ -19,7 +19,7 @@ namespace Point.MVC6.Controllers
         [Obsolete]
         public readonly IHostingEnvironment _hostingEnvironment;
         private static string _GConrName;
-        private static string _varString;
+        private static string _RePhone;
         private static string _user_id;
         private static string _user_name;
         private static double _unit1;
@@ -43,7 +43,7 @@ namespace Point.MVC6.Controllers
             _hostingEnvironment = hostingEnvironment;
             _GConrName = opt.GConrName;
 
-            _varString = opt.Re_Phone;
+            _RePhone = opt.Re_Phone;
             _user_id = opt.User_Id;
             _user_name = opt.User_Name;
             _unit1 = opt.User_Unit1;
@@ -71,7 +71,7 @@ namespace Point.MVC6.Controllers
                 return RedirectToAction("Login", "Account");
             }
             ViewData["ConrName"] = " - " + _GConrName;
-            ViewBag.RePhone = _varString;
+            ViewBag.RePhone = _RePhone;
             ViewBag.Unit1 = _unit1;
             ViewBag.Unit2 = _unit2;
             ViewBag.GPhone1 = _GPhone1;
@@ -95,7 +95,7 @@ namespace Point.MVC6.Controllers
                 return RedirectToAction("Login", "Account");
             }
             ViewData["ConrName"] = " - " + _GConrName;
-            ViewBag.RePhone = _varString;
+            ViewBag.RePhone = _RePhone;
             ViewBag.Unit1 = _unit1;
             ViewBag.Unit2 = _unit2;
             ViewBag.GPhone1 = _GPhone1;
@@ -156,7 +156,7 @@ namespace Point.MVC6.Controllers
                 }
             }
 
-            var sLogYear = dateValue.ToString("yyyyMM");
+            var sLogMonth = dateValue.ToString("yyyyMM");
             var sUserId = (_user_id ?? "").Replace("'", "''");
 
             using (var context = new PointDbContext())
@@ -164,7 +164,7 @@ namespace Point.MVC6.Controllers
                 if (sGubun == "1")
                 {
                     var objSms = SqlQueryExtensions.RawSqlQuery(
-                        "Select * from VELLARIA_SMS_LOG_" + sLogYear + " where USER_ID = '" + sUserId + "'",
+                        "Select * from VELLARIA_SMS_LOG_" + sLogMonth + " where USER_ID = '" + sUserId + "'",
                         x => new VELLARIA_SMS_LOG
                         {
                             MSG_ID = (uint)x[0],
@@ -184,7 +184,7 @@ namespace Point.MVC6.Controllers
                 else
                 {
                     var objMms = SqlQueryExtensions.RawSqlQuery(
-                        "Select * from VELLARIA_MMS_LOG_" + sLogYear + " where USER_ID = '" + sUserId + "'",
+                        "Select * from VELLARIA_MMS_LOG_" + sLogMonth + " where USER_ID = '" + sUserId + "'",
                         x => new VELLARIA_SMS_LOG
                         {
                             MSG_ID = (uint)x[0],
@@ -406,11 +406,11 @@ namespace Point.MVC6.Controllers
             {
                 double i = 0;
                 var xDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                var arrdELETE = context.VELLARIA_SMS.Where(s => s.user_id == _user_id)
+                var arrDelete = context.VELLARIA_SMS.Where(s => s.user_id == _user_id)
                     .Where(s => Convert.ToString(s.request_date).CompareTo(xDate) > 0);
-                if (arrdELETE.Count() > 0)
+                if (arrDelete.Count() > 0)
                 {
-                    foreach (var objText in arrdELETE)
+                    foreach (var objText in arrDelete)
                     {
                         i++;
                         context.RemoveRange(objText);
@@ -455,11 +455,11 @@ namespace Point.MVC6.Controllers
                 double i = 0;
                 var xDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-                var arrdELETE = context.VELLARIA_MMS.Where(s => s.user_id == _user_id)
+                var arrDelete = context.VELLARIA_MMS.Where(s => s.user_id == _user_id)
                     .Where(s => Convert.ToString(s.request_date).CompareTo(xDate) > 0);
-                if (arrdELETE.Count() > 0)
+                if (arrDelete.Count() > 0)
                 {
-                    foreach (var objText in arrdELETE)
+                    foreach (var objText in arrDelete)
                     {
                         i++;
                         context.RemoveRange(objText);
@@ -530,7 +530,7 @@ namespace Point.MVC6.Controllers
                 }
             }
 
-            var sLogYear = dateValue.ToString("yyyyMM");
+            var sLogMonth = dateValue.ToString("yyyyMM");
             var sUserId = (_user_id ?? "").Replace("'", "''");
 
             using (var context = new PointDbContext())
@@ -538,7 +538,7 @@ namespace Point.MVC6.Controllers
                 if (sGubun == "1")
                 {
                     var objSms = SqlQueryExtensions.RawSqlQuery(
-                        "Select * from VELLARIA_SMS_LOG_" + sLogYear + " where USER_ID = '" + sUserId + "'",
+                        "Select * from VELLARIA_SMS_LOG_" + sLogMonth + " where USER_ID = '" + sUserId + "'",
                         x => new VELLARIA_SMS_LOG
                         {
                             MSG_ID = (uint)x[0],
@@ -557,7 +557,7 @@ namespace Point.MVC6.Controllers
                 else
                 {
                     var objMms = SqlQueryExtensions.RawSqlQuery(
-                        "Select * from VELLARIA_MMS_LOG_" + sLogYear + " where USER_ID = '" + sUserId + "'",
+                        "Select * from VELLARIA_MMS_LOG_" + sLogMonth + " where USER_ID = '" + sUserId + "'",
                         x => new VELLARIA_SMS_LOG
                         {
                             MSG_ID = (uint)x[0],
@@ -591,7 +591,6 @@ namespace Point.MVC6.Controllers
                     }
 
                     var recordIndex = 2;
-                    var no = 1;
                     foreach (var o in objSmslog)
                     {
                         workSheet.Cells["A" + recordIndex.ToString()].Value = Convert.ToString(o.DELIVER_DATE);
@@ -600,7 +599,6 @@ namespace Point.MVC6.Controllers
                         workSheet.Cells["D" + recordIndex.ToString()].Value = Convert.ToString(o.SENT_DATE);
                         workSheet.Cells["E" + recordIndex.ToString()].Value = o.CONTENTS;
                         recordIndex = recordIndex + 1;
-                        no = no + 1;
                     }
 
                     _filePath += "." + HttpContext.Session.Id;
@@ -640,13 +638,13 @@ namespace Point.MVC6.Controllers
                 {
                     var xDate = Convert.ToDateTime(TDate);
                     string tUseQty = "";
-                    var arrdELETE = context.VELLARIA_SMS.Where(m => m.request_date.Equals(xDate))
+                    var arrDelete = context.VELLARIA_SMS.Where(m => m.request_date.Equals(xDate))
                         .Where(m => m.user_id.Equals(_user_id))
                         .Where(m => m.status.Equals("0"));
-                    if (arrdELETE.Count() > 0)
+                    if (arrDelete.Count() > 0)
                     {
-                        tCount = arrdELETE.Count();
-                        context.RemoveRange(arrdELETE);
+                        tCount = arrDelete.Count();
+                        context.RemoveRange(arrDelete);
 
                         //금액 
                         RenvoLorSMS objCost = (from s in context.RenvoLorSMS
@@ -687,13 +685,13 @@ namespace Point.MVC6.Controllers
                     var xDate = Convert.ToDateTime(TDate);
                     string tUseQty = "";
 
-                    var arrdELETE = context.VELLARIA_MMS.Where(s => s.request_date.Equals(xDate))
+                    var arrDelete = context.VELLARIA_MMS.Where(s => s.request_date.Equals(xDate))
                         .Where(s => s.user_id.Equals(_user_id))
                         .Where(s => s.status.Equals("0"));
-                    if (arrdELETE.Count() > 0)
+                    if (arrDelete.Count() > 0)
                     {
-                        tCount = arrdELETE.Count();
-                        context.RemoveRange(arrdELETE);
+                        tCount = arrDelete.Count();
+                        context.RemoveRange(arrDelete);
 
                         //금액 
                         RenvoLorSMS objCost = (from s in context.RenvoLorSMS

@@ -126,10 +126,8 @@ namespace Point.MVC6.Controllers
             if (tmpgubun == "A")
             {
                 //본사계정
-                string PassWord = _GKakaoKey;
 
-                string PassWordKey = Base64Encode(PassWord);
-                request.Headers.Add("AUTH", PassWordKey);
+                request.Headers.Add("AUTH", Base64Encode(_GKakaoKey));
 
                 JObject json = new JObject();
                 json.Add("startDate", StDate);
@@ -141,9 +139,7 @@ namespace Point.MVC6.Controllers
             else
             {
                 //가맹점계정
-                string PassWord = _LocalKakaoKey;
-                string PassWordKey = Base64Encode(PassWord);
-                request.Headers.Add("AUTH", PassWordKey);
+                request.Headers.Add("AUTH", Base64Encode(_LocalKakaoKey));
 
 
                 JObject json = new JObject();
@@ -165,7 +161,7 @@ namespace Point.MVC6.Controllers
 
                 JObject jo = JObject.Parse(responseText);
                 string msg = (string) jo["code"];
-                JToken authors = jo["list"];
+                JToken items = jo["list"];
 
                 if (msg != "200")
                 {
@@ -173,49 +169,49 @@ namespace Point.MVC6.Controllers
                 }
 
 
-                List<TempModel> program = new List<TempModel>();
+                List<TempModel> messages = new List<TempModel>();
                 string templateName = "";
-                foreach (var list in authors)
+                foreach (var item in items)
                 {
-                    templateName = TempleName((string) list["templateCode"]);
+                    templateName = TemplateName((string) item["templateCode"]);
 
 
                     //1:번호,2:수신번호,3:회신번호,4:템플릿네임,5:문자내용 6:전송옵션,7:요청일,8:전송일,9:수신일
                     TempModel temp = new TempModel
                     {
-                        Int1 = Convert.ToDouble(list["seqNo"]),
-                        Str1 = (string) list["phone"],
-                        Str2 = (string) list["callback"],
+                        Int1 = Convert.ToDouble(item["seqNo"]),
+                        Str1 = (string) item["phone"],
+                        Str2 = (string) item["callback"],
                         Str3 = templateName,
-                        Str4 = (string) list["sendMessage"],
-                        Str5 = (string) list["reserve"],
-                        Str6 = (string) list["requestDate"],
-                        Str7 = (string) list["sendDate"],
-                        Str8 = (string) list["receiveDate"],
-                        Str9 = (string) list["statusCode"],
-                        Str10 = (string) list["statusCodeName"],
-                        Str11 = (string) list["reserveStatus"],
-                        Str12 = (string) list["resendStatusName"],
-                        Str13 = (string) list["seqNo"]
+                        Str4 = (string) item["sendMessage"],
+                        Str5 = (string) item["reserve"],
+                        Str6 = (string) item["requestDate"],
+                        Str7 = (string) item["sendDate"],
+                        Str8 = (string) item["receiveDate"],
+                        Str9 = (string) item["statusCode"],
+                        Str10 = (string) item["statusCodeName"],
+                        Str11 = (string) item["reserveStatus"],
+                        Str12 = (string) item["resendStatusName"],
+                        Str13 = (string) item["seqNo"]
                     };
-                    program.Add(temp);
+                    messages.Add(temp);
                 }
 
                 if (tmpgubun == "N")
                 {
-                    var lessons = program.ToPagedList(SPage, sCount);
-                    return View(lessons);
+                    var pagedList = messages.ToPagedList(SPage, sCount);
+                    return View(pagedList);
                 }
 
-                if (program.Count == 0)
+                if (messages.Count == 0)
                 {
-                    var lessons = program.ToPagedList(1, 10);
-                    return View(lessons);
+                    var pagedList = messages.ToPagedList(1, 10);
+                    return View(pagedList);
                 }
                 else
                 {
-                    var lessons = program.ToPagedList(1, program.Count);
-                    return View(lessons);
+                    var pagedList = messages.ToPagedList(1, messages.Count);
+                    return View(pagedList);
                 }
             }
             catch (Exception e)
@@ -226,19 +222,17 @@ namespace Point.MVC6.Controllers
         }
 
 
-        public string TempleName(string TCode)
+        public string TemplateName(string TCode)
         {
             string url = _KakaoApi + "template/";
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
 
-            string PassWord = _LocalKakaoKey;
-            string PassWordKey = Base64Encode(PassWord);
-            string sb = "";
+            string templateName = "";
 
 
-            request.Headers.Add("AUTH", PassWordKey);
+            request.Headers.Add("AUTH", Base64Encode(_LocalKakaoKey));
 
             JObject json = new JObject();
             json.Add("templateCode", TCode);
@@ -256,15 +250,15 @@ namespace Point.MVC6.Controllers
                 sr.Close();
 
                 JObject jo = JObject.Parse(responseText);
-                JToken authors = jo["list"];
+                JToken items = jo["list"];
 
-                foreach (var list in authors)
+                foreach (var item in items)
                 {
-                    sb = (string) list["templateName"];
+                    templateName = (string) item["templateName"];
                     break;
                 }
 
-                return sb;
+                return templateName;
             }
             catch (Exception e)
             {
@@ -273,18 +267,16 @@ namespace Point.MVC6.Controllers
         }
 
 
-        private List<TempModel> V_kakao()
+        private List<TempModel> Templates()
         {
             string url = _KakaoApi + "template/";
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
 
-            string PassWord = _LocalKakaoKey;
-            string PassWordKey = Base64Encode(PassWord);
 
 
-            request.Headers.Add("AUTH", PassWordKey);
+            request.Headers.Add("AUTH", Base64Encode(_LocalKakaoKey));
 
             JObject json = new JObject();
 
@@ -300,32 +292,32 @@ namespace Point.MVC6.Controllers
                 string responseText = sr.ReadToEnd();
                 sr.Close();
 
-                var program = new List<TempModel>();
+                var templates = new List<TempModel>();
 
                 JObject jo = JObject.Parse(responseText);
                 string msg = (string) jo["code"];
-                JToken authors = jo["list"];
+                JToken items = jo["list"];
 
                 if (msg != "200")
                 {
                     return null;
                 }
 
-                foreach (var list in authors)
+                foreach (var item in items)
                 {
                     TempModel temp = new TempModel
                     {
-                        Str1 = (string) list["templateName"],
-                        Str2 = (string) list["templateContent"],
-                        Str3 = (string) list["templateCode"]
+                        Str1 = (string) item["templateName"],
+                        Str2 = (string) item["templateContent"],
+                        Str3 = (string) item["templateCode"]
                     };
 
 
-                    program.Add(temp);
+                    templates.Add(temp);
                 }
 
 
-                return program.ToList();
+                return templates.ToList();
             }
             catch (Exception e)
             {
@@ -357,7 +349,7 @@ namespace Point.MVC6.Controllers
 
             ViewKakao view = new ViewKakao
             {
-                TempModel = V_kakao(),
+                TempModel = Templates(),
                 Temp_Customer = null,
                 TempXls = null
             };
@@ -411,8 +403,6 @@ namespace Point.MVC6.Controllers
             {
                 using (ExcelPackage excelPackage = new ExcelPackage(fileInfo))
                 {
-                    StringBuilder psNames = new StringBuilder();
-
                     ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets[0];
                     int nRow = 0, nCol = 0;
 
@@ -549,7 +539,7 @@ namespace Point.MVC6.Controllers
 
                 Point.Model.ViewKakao view2 = new ViewKakao
                 {
-                    TempModel = V_kakao(),
+                    TempModel = Templates(),
                     Temp_Customer = null,
                     TempXls = null
                 };
@@ -564,7 +554,7 @@ namespace Point.MVC6.Controllers
 
             Point.Model.ViewKakao view = new ViewKakao
             {
-                TempModel = V_kakao(),
+                TempModel = Templates(),
                 Temp_Customer = null,
                 TempXls = TempList.ToList()
             };
@@ -588,11 +578,9 @@ namespace Point.MVC6.Controllers
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
 
-            string PassWord = _LocalKakaoKey;
 
-            string PassWordKey = Base64Encode(PassWord);
 
-            request.Headers.Add("AUTH", PassWordKey);
+            request.Headers.Add("AUTH", Base64Encode(_LocalKakaoKey));
 
 
             string tStr = slist.Replace("\"", "");
@@ -670,10 +658,8 @@ namespace Point.MVC6.Controllers
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
 
-            string PassWord = _LocalKakaoKey;
 
-            string PassWordKey = Base64Encode(PassWord);
-            request.Headers.Add("AUTH", PassWordKey);
+            request.Headers.Add("AUTH", Base64Encode(_LocalKakaoKey));
 
 
             JObject json = new JObject();

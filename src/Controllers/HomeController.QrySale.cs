@@ -54,7 +54,7 @@ namespace Point.MVC6.Controllers
                         // the same query shape serves every combination. Dates compare as strings,
                         // which only orders correctly if both sides use the same fixed-width
                         // format.
-                        List<TempModel> TempModel = db.Sale_Tran.Join(db.Code_Sawon, mm => mm.Tran_Sawon , c => c.Sawon_No , (mm,c) => new {mm,c} )
+                        List<TempModel> sales = db.Sale_Tran.Join(db.Code_Sawon, mm => mm.Tran_Sawon , c => c.Sawon_No , (mm,c) => new {mm,c} )
                                                        .Where(h=> CustInDate1 != null ? h.mm.Tran_Date.CompareTo(CustInDate1) >= 0 : h.mm.Tran_No > 0)
                                                        .Where(h=> CustInDate2 != null ? h.mm.Tran_Date.CompareTo(CustInDate2) <= 0 : h.mm.Tran_No > 0)
                                                        .Where(h=> SaleConr != 0 ? h.mm.Tran_Conr.Equals(SaleConr) : h.mm.Tran_No > 0)
@@ -97,7 +97,7 @@ namespace Point.MVC6.Controllers
                          // Keeps only sales whose customer's decrypted name contains CustName. The
                          // match is case-sensitive, and the inner join drops sales with no
                          // matching customer, including walk-in sales where Int5 is 0.
-                         TempModel = TempModel.Join(temp_cust,m=> m.Int5, a=> a.Cust_ID, (m, a) => new {m,a}).Where(a => a.a.Cust_Name.Contains(CustName))
+                         sales = sales.Join(temp_cust,m=> m.Int5, a=> a.Cust_ID, (m, a) => new {m,a}).Where(a => a.a.Cust_Name.Contains(CustName))
                                               .Select(a => new TempModel()
                                               {Str1 = a.m.Str1 , Str2 = a.a.Cust_Name ,Str3 = a.m.Str3 , Str4 = a.m.Str4 , Str5 = a.m.Str5 , 
                                                Int1 = a.m.Int1 , Int2 = a.m.Int2 , Int3 = a.m.Int3 , Int4 = a.m.Int4 , Int5 = a.m.Int5}).ToList();
@@ -110,25 +110,23 @@ namespace Point.MVC6.Controllers
                              // sorts descending.
                              if (CustOrderby2 == "0")
                              {
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderBy(m => m.Str1).ThenBy(m => m.Str3).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderBy(m => m.Str1).ThenBy(m => m.Str3).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      {
-                                      Code_Conr = conr_info2,
-                                      TempModel = txxx
+                                      Code_Conr = conr_info.ToList(),
+                                      TempModel = sorted
                                      };
-                                     return View(qq);
+                                     return View(model);
                              }
                              else
                              {
-                                  var conr_info2 = conr_info.ToList();
-                                  var txxx = TempModel.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3).ToList();
-                                  Temp_Sale qq = new Temp_Sale()
+                                  var sorted = sales.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3).ToList();
+                                  Temp_Sale model = new Temp_Sale()
                                   {
-                                   Code_Conr = conr_info2,
-                                   TempModel = txxx
+                                   Code_Conr = conr_info.ToList(),
+                                   TempModel = sorted
                                   };
-                                  return View(qq);
+                                  return View(model);
                              }
                          }
                          else
@@ -137,25 +135,23 @@ namespace Point.MVC6.Controllers
                              // customer have Str2 "", so they come first when ascending.
                              if (CustOrderby2 == "0")
                              {
-                                var conr_info2 = conr_info.ToList();
-                                var txxx = TempModel.OrderBy(m => m.Str2).ToList();
-                                Temp_Sale qq = new Temp_Sale()
+                                var sorted = sales.OrderBy(m => m.Str2).ToList();
+                                Temp_Sale model = new Temp_Sale()
                                 {
-                                  Code_Conr = conr_info2,
-                                  TempModel = txxx
+                                  Code_Conr = conr_info.ToList(),
+                                  TempModel = sorted
                                 };
-                                return View(qq);
+                                return View(model);
                              }
                              else
                              {
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderByDescending(m => m.Str2).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderByDescending(m => m.Str2).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      {
-                                       Code_Conr = conr_info2,
-                                       TempModel = txxx
+                                       Code_Conr = conr_info.ToList(),
+                                       TempModel = sorted
                                      };
-                                     return View(qq); 
+                                     return View(model); 
                              }
                          }
                         }
@@ -163,11 +159,11 @@ namespace Point.MVC6.Controllers
                         {
                              // Without a name filter, names are looked up one sale at a time. For
                              // a sale with customer id 0, Str2 stays "".
-                             foreach (TempModel cc in TempModel)
+                             foreach (TempModel sale in sales)
                              {
-                                  if (cc.Int5 != 0)
+                                  if (sale.Int5 != 0)
                                   {
-                                      cc.Str2 = Find_CustName(cc.Int5);
+                                      sale.Str2 = Find_CustName(sale.Int5);
                                   }
                              }
                            
@@ -177,50 +173,46 @@ namespace Point.MVC6.Controllers
                              {
                                  if (CustOrderby2 == "0")
                                  {
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderBy(m => m.Str1).ThenBy(m => m.Str3).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderBy(m => m.Str1).ThenBy(m => m.Str3).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      {
-                                       Code_Conr = conr_info2,
-                                       TempModel = txxx
+                                       Code_Conr = conr_info.ToList(),
+                                       TempModel = sorted
                                      };
-                                     return View(qq);
+                                     return View(model);
                                  }
                                  else
                                  {
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      {
-                                      Code_Conr = conr_info2,
-                                      TempModel = txxx
+                                      Code_Conr = conr_info.ToList(),
+                                      TempModel = sorted
                                      };
-                                     return View(qq);
+                                     return View(model);
                                  }
                              }
                              else
                              {
                                  if (CustOrderby2 == "0")
                                  {
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderBy(m => m.Str2).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderBy(m => m.Str2).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      {
-                                       Code_Conr = conr_info2,
-                                       TempModel = txxx
+                                       Code_Conr = conr_info.ToList(),
+                                       TempModel = sorted
                                      };
-                                     return View(qq); 
+                                     return View(model); 
                                  }
                                  else
                                  { 
-                                     var conr_info2 = conr_info.ToList();
-                                     var txxx = TempModel.OrderByDescending(m => m.Str2).ToList();
-                                     Temp_Sale qq = new Temp_Sale()
+                                     var sorted = sales.OrderByDescending(m => m.Str2).ToList();
+                                     Temp_Sale model = new Temp_Sale()
                                      { 
-                                       Code_Conr = conr_info2,
-                                       TempModel = txxx
+                                       Code_Conr = conr_info.ToList(),
+                                       TempModel = sorted
                                      };
-                                     return View(qq);
+                                     return View(model);
                                  }
                              }
                         }
@@ -232,12 +224,12 @@ namespace Point.MVC6.Controllers
                    {
                        var conr_info = db.Code_Conr.Where(m=> _GConr != 1 ? m.Conr_Code.Equals(_GConr) : m.Conr_Code > 0).OrderBy(m => m.Conr_Code);
                        // A null TempModel tells the view that no search has been made yet.
-                       Temp_Sale qq = new Temp_Sale()
+                       Temp_Sale model = new Temp_Sale()
                        {
                         Code_Conr = conr_info.ToList(),
                         TempModel = null
                        };
-                       return View(qq);
+                       return View(model);
                    }
                }
         }

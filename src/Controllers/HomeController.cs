@@ -24,7 +24,7 @@ namespace Point.MVC6.Controllers
         static private string _GEnc;
 
         //DB연결
-        private readonly PointBLL _custList;
+        private readonly PointBLL _pointBLL;
 
         //전역변수 가맹점,포인트관련
         static private int _GConr;
@@ -52,7 +52,7 @@ namespace Point.MVC6.Controllers
         /// </summary>
         [Obsolete]
         public HomeController(VarString opt, IDataProtectionProvider provider
-        , IHostingEnvironment hostingEnvironment, PointBLL custList)
+        , IHostingEnvironment hostingEnvironment, PointBLL pointBLL)
         {
             _GEnc = opt.GENC;
             // A null GENC falls back to the literal purpose string, and the protector created
@@ -76,7 +76,7 @@ namespace Point.MVC6.Controllers
 
             //파일
             _hostingEnvironment = hostingEnvironment;
-            _custList = custList;
+            _pointBLL = pointBLL;
 
             //엑셀 
             _fileName = "회원리스트.xlsx";
@@ -179,13 +179,13 @@ namespace Point.MVC6.Controllers
                             break;
                     }
 
-                    var db = new ViewModel
+                    var model = new ViewModel
                     {
                         SaleTran = null,
                         CustMemo = null,
                         TempCust = CustList(FindStr, Gubun)
                     };
-                    return View(db);
+                    return View(model);
                 }
                 else if (xGubun == "2")
                 {
@@ -219,13 +219,13 @@ namespace Point.MVC6.Controllers
                     var sales = mm.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID)).OrderByDescending(s => s.Tran_Date).ThenByDescending(s => s.Tran_Time);
                     var memos= mm.Cust_Memo.Where(m=>m.Memo_Cust.Equals(CustID)).OrderByDescending(m => m.Memo_Date).ThenByDescending(m=>m.Memo_No);
 
-                    var db = new ViewModel
+                    var model = new ViewModel
                     {
                         SaleTran = sales.ToList(),
                         TempCust = CustList(FindStr, Gubun),
                         CustMemo = memos.ToList()
                     };
-                    return View(db);
+                    return View(model);
                 }
                 else if (xGubun == "3")
                 {
@@ -250,14 +250,14 @@ namespace Point.MVC6.Controllers
                     ViewBag.CustID = 0;
                     if (CustName!=null) ViewBag.CustName = CustName;
 
-                    var db = new ViewModel
+                    var model = new ViewModel
                     {
                         SaleTran = null,
                         TempCust = null,
                         CustMemo = null,
                     };
 
-                    return View(db);
+                    return View(model);
                 }
                 else if (xGubun == "4")
                 {
@@ -271,24 +271,24 @@ namespace Point.MVC6.Controllers
 
                         var sales = mm.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID)).OrderByDescending(s => s.Tran_Date).ThenByDescending(s => s.Tran_Time);
 
-                        var db = new ViewModel
+                        var model = new ViewModel
                         {
                             SaleTran = sales.ToList(),
                             TempCust = null,
                             CustMemo = null,
                         };
-                        return View(db);
+                        return View(model);
                     };
                 }
                 else
                 {
-                    var db = new ViewModel
+                    var model = new ViewModel
                     {
                         SaleTran = null,
                         TempCust = null,
                         CustMemo = null,
                     };
-                    return View(db);
+                    return View(model);
                 }
             }
         }
@@ -319,20 +319,20 @@ namespace Point.MVC6.Controllers
                                 // is empty. For example, a maximum of 41 gives 42.
                                 var Max = db.Customer.Where(a => a.Cust_ID == db.Customer.Max(b => b.Cust_ID));
 
-                                int nn = 0;
+                                int newId = 0;
                                 if (Max.Count() > 0)
                                 {
-                                    nn = Max.First().Cust_ID;
-                                    nn = nn + 1;
+                                    newId = Max.First().Cust_ID;
+                                    newId = newId + 1;
                                 }
                                 else
                                 {
-                                    nn = 1;
+                                    newId = 1;
                                 }
 
                                 // The new ID is assigned to the posted model, and Save_Cust, which
                                 // works out the same next ID, stores the member before the redirect.
-                                MCustomer.CustSave.Cust_ID = nn;
+                                MCustomer.CustSave.Cust_ID = newId;
                                 var c = MCustomer.CustSave;
                                 Save_Cust(0, c.Cust_Name, c.Cust_Bir, c.Cust_Sorl, c.Cust_HTel, c.Cust_Addr, c.Cust_Memo, c.Cust_Sex, c.Cust_Email, c.Cust_Call, c.Cust_Addr1);
                                 return RedirectToAction("Index", "Home");

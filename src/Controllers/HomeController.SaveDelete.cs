@@ -32,11 +32,11 @@ namespace Point.MVC6.Controllers
                 return Json(eresult);
             }
 
-            string xxTel = "";
+            string xTelNum = "";
             if (CustHTel != null)
             {
                    int getLength = CustHTel.Length;
-                   xxTel = CustHTel.Substring(getLength - 4, 4);
+                   xTelNum = CustHTel.Substring(getLength - 4, 4);
             }
             
             string xNewBir = "";
@@ -96,7 +96,7 @@ namespace Point.MVC6.Controllers
                         Cust_Sorl = CustSorl,
                         Cust_VisDate = "",
 
-                        Cust_TelNum = (xxTel == "" ? "" : _IDataProtection.Protect(xxTel)),   //전화번호 뒤 4자리
+                        Cust_TelNum = (xTelNum == "" ? "" : _IDataProtection.Protect(xTelNum)),   //전화번호 뒤 4자리
                         Cust_Call = CustCall
                         };                        
                     
@@ -132,7 +132,7 @@ namespace Point.MVC6.Controllers
                         customer.Cust_Sex = CustSex;
                         customer.Cust_Email = CustEmail;
                         customer.Cust_NewBir = xNewBir;
-                        customer.Cust_TelNum = (xxTel == "" ? "" : _IDataProtection.Protect(xxTel));   //전화번호 뒤 4자리
+                        customer.Cust_TelNum = (xTelNum == "" ? "" : _IDataProtection.Protect(xTelNum));   //전화번호 뒤 4자리
                         customer.Cust_Call = CustCall;
 
                         db.Update(customer);
@@ -166,14 +166,14 @@ namespace Point.MVC6.Controllers
             using (var db = new MainDbContext())
             {
                 //Customer 삭제
-                var Cust1 = db.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID) && s.Tran_Conr == _GConr);
-                if (Cust1.Count() > 0)
+                var CustSale = db.Sale_Tran.Where(s => s.Tran_Cust.Equals(CustID) && s.Tran_Conr == _GConr);
+                if (CustSale.Count() > 0)
                 {
-                    foreach(var aa in Cust1)
+                    foreach(var sale in CustSale)
                     {
-                        aa.Tran_Gubun = "0";
-                        aa.Tran_Cust = 0;
-                        db.Update(aa);
+                        sale.Tran_Gubun = "0";
+                        sale.Tran_Cust = 0;
+                        db.Update(sale);
                     }
 
                     db.SaveChanges();
@@ -299,7 +299,6 @@ namespace Point.MVC6.Controllers
             string fTime = DateTime.Now.ToString("HH:mm:ss");
             string fGubun = "0";
             if (CustID != 0) { fGubun = "1"; }
-            double SumAmt = SaleAmt + SalecAmt;
                         
 
             double totMile = 0;
@@ -359,10 +358,10 @@ namespace Point.MVC6.Controllers
                     {
                         
                         //보내는 목록 생성
-                        string xx_Str = Send_List(SaleAmt, SalecAmt, totMile, cusMile, savMile, xt_CustName , xt_CustTel);
+                        string sendList = Send_List(SaleAmt, SalecAmt, totMile, cusMile, savMile, xt_CustName , xt_CustTel);
 
                         //카카오 메세지 보내기
-                        string R_KakaoResult = Send_Kakao(xx_Str);
+                        Send_Kakao(sendList);
                     }
                     var result = new { code = CustID, message = "success" };
                     return Json(result);
@@ -386,8 +385,7 @@ namespace Point.MVC6.Controllers
 
                 if (customer != null)
                 {
-                    var DataC = _IDataProtection.Unprotect(customer.Cust_Name);
-                    return DataC;
+                    return _IDataProtection.Unprotect(customer.Cust_Name);
 
                 }
                 else
@@ -411,8 +409,7 @@ namespace Point.MVC6.Controllers
                     {
                         return "";
                     }
-                    var DataC = _IDataProtection.Unprotect(customer.Cust_HTel);
-                    return DataC;
+                    return _IDataProtection.Unprotect(customer.Cust_HTel);
                 }
                 else
                 {
@@ -425,20 +422,15 @@ namespace Point.MVC6.Controllers
         String LetMoneyTYPE( string Num){
             if (Num.Contains("."))
             {
-                int xbuho2 = Num.Substring(Num.IndexOf('.')).Length;
                 char[] delimiterChars = { '.' };
                 string[] words = Num.Split(delimiterChars);
 
                 string xiNum1 = string.Format("{0:#,0}", int.Parse(words[0]));
-                string xCstr = String.Format("{0}.{1}", xiNum1,words[1]);
-
-                return xCstr;
+                return String.Format("{0}.{1}", xiNum1,words[1]);
             }
             else
             {
-                string xiNum = string.Format("{0:#,0}", int.Parse(Num));
-                string xiGstr = String.Format("{0}", xiNum);
-                return xiGstr;
+                return string.Format("{0:#,0}", int.Parse(Num));
             }
         }
 
@@ -491,9 +483,7 @@ namespace Point.MVC6.Controllers
             httpReq.Method = "POST";
             httpReq.ContentType = "application/json;charset=UTF-8";
 
-            string oriStr = _GKakaoKey;
-            string oriStr2 = Base64Encode(oriStr);
-            httpReq.Headers.Add("AUTH", oriStr2);
+            httpReq.Headers.Add("AUTH", Base64Encode(_GKakaoKey));
 
             string T_JsonStr = slist.Replace("\"", "");
             T_JsonStr = T_JsonStr.Replace("ZPOI1", "\"");
@@ -511,13 +501,9 @@ namespace Point.MVC6.Controllers
                 item.Add("list", itemList);
 
 
-            var fbody1 =  item;   // 최종 파싱 
             var streamWriter = new StreamWriter(httpReq.GetRequestStream());
-            streamWriter.Write(fbody1);
+            streamWriter.Write(item);
             streamWriter.Close();
-
-            //Http 리스폰스 담기
-            var resulteC = "";
 
             try
             {
@@ -526,29 +512,8 @@ namespace Point.MVC6.Controllers
                 string result = streamReader.ReadToEnd();
                 streamReader.Close();
 
-                JObject parsedObject = JObject.Parse(result);
-                JToken fLabel = parsedObject["message"];
-                JToken fLabel2 = parsedObject["fail"];
-                JToken fLabel3 = parsedObject["success"];
-
-                string fLabel2z = "";
-                string fLabel3z = "";
-                string fLabel4z = "";
-
-                if (fLabel != null)
-                {
-                    fLabel2z = fLabel.ToString();
-                }
-
-                if (fLabel2 != null)
-                {
-                    fLabel3z = fLabel2.ToString();
-                }
-
-                if (fLabel3 != null)
-                {
-                    fLabel4z = fLabel3.ToString();
-                }
+                // An answer that is no JSON object counts as a failure.
+                JObject.Parse(result);
 
                 return "success";
             }

@@ -67,35 +67,33 @@ namespace Point.MVC6.Controllers {
                                                              "가입일", "최근방문", "구매금액", "포인트", "미수금액", "주소", "메모" };
 
                     using (var package = new ExcelPackage()) {
-                        ExcelWorksheet SheetName = package.Workbook.Worksheets.Add("CustList");
-                        using(ExcelRange range = SheetName.Cells[1, 1, 1, 13]){
+                        ExcelWorksheet workSheet = package.Workbook.Worksheets.Add("CustList");
+                        using(ExcelRange range = workSheet.Cells[1, 1, 1, 13]){
                         range.Style.Font.Bold = true;
                         range.Style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid;
                         range.Style.Fill.BackgroundColor.SetColor(System.Drawing.Color.White);
                         }
                         for (int i = 0; i < Columns.Count(); i++) {
-                            SheetName.Cells[1, i + 1].Value = Columns[i];
+                            workSheet.Cells[1, i + 1].Value = Columns[i];
                         }
 
                         int index = 2;
-                        int seq = 1;
 
                         foreach (var part in CustomerList) {
-                            SheetName.Cells["A" + index].Value = part.Cust_Conr;
-                            SheetName.Cells["B" + index].Value = part.Cust_Name;
-                            SheetName.Cells["C" + index].Value = (part.Cust_Sex == "1") ? "여자" : "남자";
-                            SheetName.Cells["D" + index].Value = part.Cust_Bir;
-                            SheetName.Cells["E" + index].Value = part.Cust_HTel;
-                            SheetName.Cells["F" + index].Value = part.Cust_Email;
-                            SheetName.Cells["G" + index].Value = part.Cust_InDate;
-                            SheetName.Cells["H" + index].Value = part.Cust_VisDate;
-                            SheetName.Cells["I" + index].Value = part.Cust_Amt + part.Cust_cAmt;
-                            SheetName.Cells["J" + index].Value = part.Cust_Point;
-                            SheetName.Cells["K" + index].Value = part.Cust_Misu;
-                            SheetName.Cells["L" + index].Value = part.Cust_Addr + " " + part.Cust_Addr1;
-                            SheetName.Cells["M" + index].Value = part.Cust_Memo;
+                            workSheet.Cells["A" + index].Value = part.Cust_Conr;
+                            workSheet.Cells["B" + index].Value = part.Cust_Name;
+                            workSheet.Cells["C" + index].Value = (part.Cust_Sex == "1") ? "여자" : "남자";
+                            workSheet.Cells["D" + index].Value = part.Cust_Bir;
+                            workSheet.Cells["E" + index].Value = part.Cust_HTel;
+                            workSheet.Cells["F" + index].Value = part.Cust_Email;
+                            workSheet.Cells["G" + index].Value = part.Cust_InDate;
+                            workSheet.Cells["H" + index].Value = part.Cust_VisDate;
+                            workSheet.Cells["I" + index].Value = part.Cust_Amt + part.Cust_cAmt;
+                            workSheet.Cells["J" + index].Value = part.Cust_Point;
+                            workSheet.Cells["K" + index].Value = part.Cust_Misu;
+                            workSheet.Cells["L" + index].Value = part.Cust_Addr + " " + part.Cust_Addr1;
+                            workSheet.Cells["M" + index].Value = part.Cust_Memo;
                             index++;
-                            seq++;
                         }
 
                         _filePath += "." + HttpContext.Session.Id;

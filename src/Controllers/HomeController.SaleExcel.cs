@@ -62,7 +62,7 @@ namespace Point.MVC6.Controllers
                     // 회원 검색
                     if (CustName != null)
                     {
-                        var CustCode = (from m in DB.Customer
+                        var customers = (from m in DB.Customer
                                         join a in DB.Code_Conr on m.Cust_Conr equals a.Conr_Code
                                         select new Temp_Customer
                                         {
@@ -90,8 +90,8 @@ namespace Point.MVC6.Controllers
                                             Cust_Call = m.Cust_Call
                                         }).Distinct().ToList();
 
-                        var TempList = (from m in SqlList
-                                        join a in CustCode on m.Int5 equals a.Cust_ID
+                        var matched = (from m in SqlList
+                                        join a in customers on m.Int5 equals a.Cust_ID
                                         where a.Cust_Name.Contains(CustName)
                                         select new TempModel
                                         {
@@ -111,15 +111,15 @@ namespace Point.MVC6.Controllers
                         //정렬
                         if (CustOrderby1 == "0") {
                             if (CustOrderby2 == "0") {
-                                tempList = TempList.OrderBy(x => x.Str1).ThenBy(y => y.Str3).ToList();
+                                tempList = matched.OrderBy(x => x.Str1).ThenBy(y => y.Str3).ToList();
                             } else {
-                                tempList = TempList.OrderByDescending(x => x.Str1).ThenByDescending(y => y.Str3).ToList();
+                                tempList = matched.OrderByDescending(x => x.Str1).ThenByDescending(y => y.Str3).ToList();
                             }
                         } else {
                             if (CustOrderby2 == "0") {
-                                tempList = TempList.OrderBy(m => m.Str2).ToList();
+                                tempList = matched.OrderBy(m => m.Str2).ToList();
                             } else {
-                                tempList = TempList.OrderByDescending(m => m.Str2).ToList();
+                                tempList = matched.OrderByDescending(m => m.Str2).ToList();
                             }
                         }
                     }
@@ -168,7 +168,6 @@ namespace Point.MVC6.Controllers
 
                         //내용 Command
                         int row = 2;
-                        int cell_no = 1;
                         foreach (var item in tempList)
                         {
                             workSheet.Cells["A" + row.ToString()].Value = item.Str1;
@@ -181,7 +180,6 @@ namespace Point.MVC6.Controllers
                             workSheet.Cells["H" + row.ToString()].Value = item.Int4;
                             workSheet.Cells["I" + row.ToString()].Value = item.Str5;
                             row++;
-                            cell_no++;
                         }
 
                         _filePath2 += "." + HttpContext.Session.Id;

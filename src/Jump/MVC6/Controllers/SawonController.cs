@@ -17,12 +17,12 @@ namespace Jump.MVC6.Controllers
         private static string _GConrName;
 
         private readonly VarString _varString;
-        private readonly PointBLL _sawonList;
+        private readonly PointBLL _pointBLL;
 
         [Obsolete]
-        public SawonController(VarString opt, PointBLL sawonList)
+        public SawonController(VarString opt, PointBLL pointBLL)
         {
-            _sawonList = sawonList;
+            _pointBLL = pointBLL;
             _GConrName = opt.GConrName;
             _varString = opt;
         }
@@ -52,36 +52,36 @@ namespace Jump.MVC6.Controllers
 
                 int? tconr = HttpContext.Session.GetInt32("USE_LOGIN_CONR");
 
-                List<Code_Sawon> CodeSawon = _sawonList.Sawon_List(SawonName, SawonLevel, true, _SKey, SawonConr);
+                List<Code_Sawon> CodeSawon = _pointBLL.Sawon_List(SawonName, SawonLevel, true, _SKey, SawonConr);
 
                 using (MainDbContext db = new MainDbContext())
                 {
-                    var test = from m in db.Code_Conr
-                               where (tconr == 1 ? m.Conr_Code > 0 : m.Conr_Code.Equals(tconr))
-                               orderby m.Conr_Code
-                               select m;
+                    var conrList = from m in db.Code_Conr
+                                   where (tconr == 1 ? m.Conr_Code > 0 : m.Conr_Code.Equals(tconr))
+                                   orderby m.Conr_Code
+                                   select m;
 
-                    Temp_Sawon tt;
+                    Temp_Sawon model;
 
                     if (gubun == null)
                     {
 
-                        tt = new Temp_Sawon
+                        model = new Temp_Sawon
                         {
-                            Code_Conr = test.ToList(),
+                            Code_Conr = conrList.ToList(),
                             Code_Sawon = null
                         };
 
-                        return View(tt);
+                        return View(model);
                     }
 
-                    tt = new Temp_Sawon
+                    model = new Temp_Sawon
                     {
-                        Code_Conr = test.ToList(),
+                        Code_Conr = conrList.ToList(),
                         Code_Sawon = CodeSawon
                     };
 
-                    return View(tt);
+                    return View(model);
                 }
 
             }
@@ -92,36 +92,36 @@ namespace Jump.MVC6.Controllers
 
                 int? tconr = HttpContext.Session.GetInt32("USE_LOGIN_CONR");
 
-                List<Code_Sawon> CodeSawon = _sawonList.Sawon_List(SawonName, SawonLevel, false, _SKey, SawonConr);
+                List<Code_Sawon> CodeSawon = _pointBLL.Sawon_List(SawonName, SawonLevel, false, _SKey, SawonConr);
 
                 using (MainDbContext db = new MainDbContext())
                 {
-                    var test = from m in db.Code_Conr
-                               where (tconr == 1 ? m.Conr_Code > 0 : m.Conr_Code.Equals(tconr))
-                               orderby m.Conr_Code
-                               select m;
+                    var conrList = from m in db.Code_Conr
+                                   where (tconr == 1 ? m.Conr_Code > 0 : m.Conr_Code.Equals(tconr))
+                                   orderby m.Conr_Code
+                                   select m;
 
-                    Temp_Sawon tt;
+                    Temp_Sawon model;
 
                     if (gubun == null)
                     {
-                        tt = new Temp_Sawon
+                        model = new Temp_Sawon
                         {
-                            Code_Conr = test.ToList(),
+                            Code_Conr = conrList.ToList(),
                             Code_Sawon = null
                         };
 
-                        return View(tt);
+                        return View(model);
                     }
 
 
-                    tt = new Temp_Sawon
+                    model = new Temp_Sawon
                     {
-                        Code_Conr = test.ToList(),
+                        Code_Conr = conrList.ToList(),
                         Code_Sawon = CodeSawon
                     };
 
-                    return View(tt);
+                    return View(model);
                 }
 
             }
@@ -205,13 +205,13 @@ namespace Jump.MVC6.Controllers
 
                 if (code_sawon.Sawon_No > 0)
                 {
-                    bool isSaved = _sawonList.Modify_Sawon(code_sawon);
+                    bool isSaved = _pointBLL.Modify_Sawon(code_sawon);
 
                     if (isSaved) return RedirectToAction("SawonView", "Sawon");
                 }
                 else
                 {
-                    bool isSaved = _sawonList.Add_Sawon(code_sawon);
+                    bool isSaved = _pointBLL.Add_Sawon(code_sawon);
                     if (isSaved) return RedirectToAction("SawonView", "Sawon");
                 }
             }
@@ -230,9 +230,7 @@ namespace Jump.MVC6.Controllers
 
             if (sawonNo > 0 && MayReach(sawonNo))
             {
-                bool isSaved = _sawonList.Delete_Sawon(sawonNo);
-
-                if (isSaved) { }
+                _pointBLL.Delete_Sawon(sawonNo);
             }
 
             return RedirectToAction("SawonView", "Sawon");
@@ -277,18 +275,18 @@ namespace Jump.MVC6.Controllers
                 {
                     int newcode = 1;
 
-                    IOrderedQueryable<Code_Conr> nextTran =
+                    IOrderedQueryable<Code_Conr> conrDesc =
                         from m in db.Code_Conr
                         orderby m.Conr_Code descending
                         select m;
 
-                    if (nextTran == null)
+                    if (conrDesc == null)
                         newcode = 1;
                     else
                     {
-                        foreach (Code_Conr tran in nextTran)
+                        foreach (Code_Conr conr in conrDesc)
                         {
-                            newcode = tran.Conr_Code + 1;
+                            newcode = conr.Conr_Code + 1;
                             break;
                         }
                     }
@@ -314,13 +312,13 @@ namespace Jump.MVC6.Controllers
                     _varString.LocalKakaoKey = K_ID;
                     _varString.GKakaoPhone = ConrTel;
 
-                    var start = new
+                    var added = new
                     {
                         retnVal = newcode,
                         telNo = "success"
                     };
 
-                    return Json(start);
+                    return Json(added);
                 }
 
                 // 수정 부분의 코드
@@ -347,13 +345,13 @@ namespace Jump.MVC6.Controllers
                 _varString.LocalKakaoKey = K_ID;
                 _varString.GKakaoPhone = ConrTel;
 
-                var startone = new
+                var saved = new
                 {
                     retnVal = ConrCode,
                     telNo = "success"
                 };
 
-                return Json(startone);
+                return Json(saved);
             }
 
         }
@@ -392,23 +390,23 @@ namespace Jump.MVC6.Controllers
                 if (code_conr != null)
                 {
 
-                    IQueryable<Code_Sawon> CounCodeSawon = from m in db.Code_Sawon
-                                                           where m.Sawon_Conr.Equals(ConrCode)
-                                                           select m;
+                    IQueryable<Code_Sawon> conrSawon = from m in db.Code_Sawon
+                                                       where m.Sawon_Conr.Equals(ConrCode)
+                                                       select m;
 
 
-                    if (CounCodeSawon.Count() > 0)
+                    if (conrSawon.Count() > 0)
                     {
-                        db.RemoveRange(CounCodeSawon);
+                        db.RemoveRange(conrSawon);
                     }
 
-                    IQueryable<Sale_Tran> CounCodeTran = from s in db.Sale_Tran
-                                                         where s.Tran_Conr.Equals(ConrCode)
-                                                         select s;
+                    IQueryable<Sale_Tran> conrTran = from s in db.Sale_Tran
+                                                     where s.Tran_Conr.Equals(ConrCode)
+                                                     select s;
 
-                    if (CounCodeTran.Count() > 0)
+                    if (conrTran.Count() > 0)
                     {
-                        db.RemoveRange(CounCodeTran);
+                        db.RemoveRange(conrTran);
                     }
 
                     db.Remove(code_conr);

@@ -267,7 +267,7 @@ namespace Point.MVC6.Controllers
                                 Int1 = mm.Tran_cAmt,
                                 Int2 = mm.Tran_Amt,
                                 Int3 = mm.Tran_cAmt + mm.Tran_Amt,
-                                Int4 = (double)mm.Tran_Misu,
+                                Int4 = mm.Tran_Misu,
                                 Int5 = mm.Tran_Cust
                             };
 
@@ -404,8 +404,8 @@ namespace Point.MVC6.Controllers
                 {
                     // Each sale with a customer triggers its own database lookup and decryption,
                     // so cost grows with the number of rows.
-                    var find_custName = query.ToList();
-                    foreach (var item in find_custName)
+                    var sales = query.ToList();
+                    foreach (var item in sales)
                     {
                         // Sales without a customer keep an empty name.
                         if (item.Int5 != 0)
@@ -416,7 +416,7 @@ namespace Point.MVC6.Controllers
 
                     if (CustOrderby1 == "0") {
                         if (CustOrderby2 == "0") {
-                            var orderby1 = find_custName.OrderBy(m => m.Str1).ThenBy(m => m.Str3);
+                            var orderby1 = sales.OrderBy(m => m.Str1).ThenBy(m => m.Str3);
 
                             var temp_model = new Temp_Sale {
                                 Code_Conr = listConr.ToList(),
@@ -433,7 +433,7 @@ namespace Point.MVC6.Controllers
                             };
                             return pdf;
                         } else {
-                            var orderby1 = find_custName.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3);
+                            var orderby1 = sales.OrderByDescending(m => m.Str1).ThenByDescending(m => m.Str3);
 
                             var temp_model = new Temp_Sale {
                                 Code_Conr = listConr.ToList(),
@@ -452,7 +452,7 @@ namespace Point.MVC6.Controllers
                         }
                     } else {
                         if (CustOrderby2 == "0") {
-                            var orderby1 = find_custName.OrderBy(m => m.Str2);
+                            var orderby1 = sales.OrderBy(m => m.Str2);
 
                             var temp_model = new Temp_Sale {
                                 Code_Conr = listConr.ToList(),
@@ -469,7 +469,7 @@ namespace Point.MVC6.Controllers
                             };
                             return pdf;
                         } else {
-                            var orderby1 = find_custName.OrderByDescending(m => m.Str2);
+                            var orderby1 = sales.OrderByDescending(m => m.Str2);
 
                             var temp_model = new Temp_Sale {
                                 Code_Conr = listConr.ToList(),
@@ -499,10 +499,10 @@ namespace Point.MVC6.Controllers
             string cust_name = "";
             using (MainDbContext db = new MainDbContext())
             {
-                var q1 = db.Customer.FirstOrDefault(m => m.Cust_ID == custid);
-                if(q1 != null && q1.Cust_Name != "")
+                var customer = db.Customer.FirstOrDefault(m => m.Cust_ID == custid);
+                if(customer != null && customer.Cust_Name != "")
                 {
-                    cust_name = _IDataProtection.Unprotect(q1.Cust_Name);
+                    cust_name = _IDataProtection.Unprotect(customer.Cust_Name);
                 }
                 return cust_name;
             }
@@ -523,7 +523,7 @@ namespace Point.MVC6.Controllers
                 return View();
             }
 
-            DateTime test_date = DateTime.Now;
+            DateTime dateValue = DateTime.Now;
             if (sDate == null || !(sDate.Length == 6 || sDate.Length == 7)) //테이블 없으면 view로
             {
                 return View();
@@ -532,11 +532,11 @@ namespace Point.MVC6.Controllers
             {
                 // The six-digit form is rebuilt as the first day of that month, so "yyyyMM"
                 // becomes "yyyy-MM-01".
-                if (DateTime.TryParse(sDate.Substring(0, 4) + "-" + sDate.Substring(4, 2) + "-01", out test_date))
+                if (DateTime.TryParse(sDate.Substring(0, 4) + "-" + sDate.Substring(4, 2) + "-01", out dateValue))
                 {
                     // A month whose first day is still in the future has no log table yet, so the
                     // form is shown instead.
-                    if (test_date > DateTime.Now)
+                    if (dateValue > DateTime.Now)
                     {
                         return View();
                     }
@@ -549,9 +549,9 @@ namespace Point.MVC6.Controllers
             else if (sDate.Length == 7) //만들어진지 한달 안된 테이블 view로
             {
                 // The seven-character form already carries its dash, so only the day is appended.
-                if (DateTime.TryParse(sDate + "-01", out test_date))
+                if (DateTime.TryParse(sDate + "-01", out dateValue))
                 {
-                    if (test_date > DateTime.Now)
+                    if (dateValue > DateTime.Now)
                     {
                         return View();
                     }

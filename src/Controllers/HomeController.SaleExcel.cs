@@ -63,50 +63,50 @@ namespace Point.MVC6.Controllers
                     if (CustName != null)
                     {
                         var customers = (from m in DB.Customer
-                                        join a in DB.Code_Conr on m.Cust_Conr equals a.Conr_Code
-                                        select new Temp_Customer
-                                        {
-                                            Cust_Addr = m.Cust_Addr,
-                                            Cust_Addr1 = m.Cust_Addr1 == "" ? "" : _IDataProtection.Unprotect(m.Cust_Addr1),
-                                            Cust_Amt = m.Cust_Amt,
-                                            Cust_Bir = m.Cust_Bir == "" ? "" : _IDataProtection.Unprotect(m.Cust_Bir),
-                                            Cust_cAmt = m.Cust_cAmt,
-                                            Cust_Cnt = m.Cust_Cnt,
-                                            Cust_Conr = a.Conr_Name,
-                                            Cust_Email = m.Cust_Email,
-                                            Cust_HTel = m.Cust_HTel == "" ? "" : _IDataProtection.Unprotect(m.Cust_HTel),
-                                            Cust_ID = m.Cust_ID,
-                                            Cust_InDate = m.Cust_InDate,
-                                            Cust_Memo = m.Cust_Memo,
-                                            Cust_Misu = m.Cust_Misu,
-                                            Cust_Name = m.Cust_Name == "" ? "" : _IDataProtection.Unprotect(m.Cust_Name),
-                                            Cust_NewBir = m.Cust_NewBir,
-                                            Cust_Point = m.Cust_Point,
-                                            Cust_PointAll = m.Cust_PointAll,
-                                            Cust_Sex = m.Cust_Sex,
-                                            Cust_Sorl = m.Cust_Sorl,
-                                            Cust_TelNum = m.Cust_TelNum,
-                                            Cust_VisDate = m.Cust_VisDate,
-                                            Cust_Call = m.Cust_Call
-                                        }).Distinct().ToList();
+                                         join a in DB.Code_Conr on m.Cust_Conr equals a.Conr_Code
+                                         select new Temp_Customer
+                                         {
+                                             Cust_Addr = m.Cust_Addr,
+                                             Cust_Addr1 = m.Cust_Addr1 == "" ? "" : _IDataProtection.Unprotect(m.Cust_Addr1),
+                                             Cust_Amt = m.Cust_Amt,
+                                             Cust_Bir = m.Cust_Bir == "" ? "" : _IDataProtection.Unprotect(m.Cust_Bir),
+                                             Cust_cAmt = m.Cust_cAmt,
+                                             Cust_Cnt = m.Cust_Cnt,
+                                             Cust_Conr = a.Conr_Name,
+                                             Cust_Email = m.Cust_Email,
+                                             Cust_HTel = m.Cust_HTel == "" ? "" : _IDataProtection.Unprotect(m.Cust_HTel),
+                                             Cust_ID = m.Cust_ID,
+                                             Cust_InDate = m.Cust_InDate,
+                                             Cust_Memo = m.Cust_Memo,
+                                             Cust_Misu = m.Cust_Misu,
+                                             Cust_Name = m.Cust_Name == "" ? "" : _IDataProtection.Unprotect(m.Cust_Name),
+                                             Cust_NewBir = m.Cust_NewBir,
+                                             Cust_Point = m.Cust_Point,
+                                             Cust_PointAll = m.Cust_PointAll,
+                                             Cust_Sex = m.Cust_Sex,
+                                             Cust_Sorl = m.Cust_Sorl,
+                                             Cust_TelNum = m.Cust_TelNum,
+                                             Cust_VisDate = m.Cust_VisDate,
+                                             Cust_Call = m.Cust_Call
+                                         }).Distinct().ToList();
 
                         var matched = (from m in SqlList
-                                        join a in customers on m.Int5 equals a.Cust_ID
-                                        where a.Cust_Name.Contains(CustName)
-                                        select new TempModel
-                                        {
-                                            Str1 = m.Str1,
-                                            Str2 = a.Cust_Name,
-                                            Str3 = m.Str3,
-                                            Str4 = m.Str4,
-                                            Str5 = m.Str5,
-                                            Int1 = m.Int1,
-                                            Int2 = m.Int2,
-                                            Int3 = m.Int3,
-                                            Int4 = m.Int4,
-                                            Int5 = m.Int5
+                                       join a in customers on m.Int5 equals a.Cust_ID
+                                       where a.Cust_Name.Contains(CustName)
+                                       select new TempModel
+                                       {
+                                           Str1 = m.Str1,
+                                           Str2 = a.Cust_Name,
+                                           Str3 = m.Str3,
+                                           Str4 = m.Str4,
+                                           Str5 = m.Str5,
+                                           Int1 = m.Int1,
+                                           Int2 = m.Int2,
+                                           Int3 = m.Int3,
+                                           Int4 = m.Int4,
+                                           Int5 = m.Int5
 
-                                        }).Distinct().ToList();
+                                       }).Distinct().ToList();
 
                         //정렬
                         if (CustOrderby1 == "0") {
